@@ -1,0 +1,4 @@
+namespace ClassLibraryPlugin
+{
+    public delegate void DelegateOnDeviceConnected(string deviceId, TrackerInfo trackerInfo);
+}

@@ -1,0 +1,4 @@
+namespace ClassLibraryPlugin
+{
+    public delegate void DelegateOnDeviceDisconnected(string deviceId, TrackerInfo trackerInfo);
+}

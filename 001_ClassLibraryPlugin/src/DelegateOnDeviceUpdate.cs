@@ -1,0 +1,4 @@
+namespace ClassLibraryPlugin
+{
+    public delegate void DelegateOnDeviceUpdate(string deviceId, DeviceInfo deviceInfo, TrackerInfo trackerInfo);
+}

@@ -1,0 +1,4 @@
+namespace ClassLibraryPlugin
+{
+    public delegate void DelegateOnTriggerJumpToTab(string deviceId, TrackerInfo trackerInfo);
+}

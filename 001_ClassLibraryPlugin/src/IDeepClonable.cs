@@ -1,0 +1,7 @@
+namespace ClassLibraryPlugin
+{
+    public interface IDeepClonable<T>
+    {
+        T CreateDeepCopy();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ClassLibraryPlugin
+{
+    public interface MainAppConnectorCMDFassade
+    {
+        void switchToPlugin(int playerIndex, string pluginIdentifier);
+        TrackerInfoList getTrackerInfoList();
+        ConnectorInfoList getConnectorInfoList();
+    }
+}

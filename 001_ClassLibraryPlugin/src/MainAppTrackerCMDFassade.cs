@@ -1,0 +1,8 @@
+namespace ClassLibraryPlugin
+{
+    public interface MainAppTrackerCMDFassade
+    {
+        void switchToPlugin(int playerIndex, string pluginIdentifier);
+        TrackerInfoList getListOfTrackerPlugins();
+    }
+}

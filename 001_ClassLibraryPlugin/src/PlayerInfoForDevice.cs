@@ -1,0 +1,7 @@
+namespace ClassLibraryPlugin
+{
+    public class PlayerInfoForDevice
+    {
+        public int playerIndex;
+    }
+}

@@ -1,0 +1,8 @@
+namespace MouseConnector
+{
+    class SharedInfosSingleton
+    {
+        public SpecificUI.PluginSettings pluginSettings = new SpecificUI.PluginSettings();
+        public SpecificComponents.Commandline commandline = SpecificComponents.Commandline.getInstance();
+    }
+}

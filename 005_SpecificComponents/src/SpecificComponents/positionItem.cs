@@ -1,0 +1,8 @@
+namespace SpecificComponents
+{
+    class positionItem
+    {
+        public float percentX;
+        public float percentY;
+    }
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+
+namespace SpecificComponents
+{
+    internal class CommandlineMessageDictonary
+    {
+        //The parameters of the CommandlineMessageDictonary class is defined in this section.
+        /*
+         * This section contains the parameters of the CommandlineMessageDictonary class and their short definition.
+         */
+        private static CommandlineMessageDictonary instance;
+        private static int instanceCreateCount = 0;
+        /// <summary>
+        /// cmdExplainations containing the needed informations to handle the commandline parameters.
+        /// </summary>
+        public Dictionary<string, string> cmdExplainations = new Dictionary<string, string>()
+        {
+            { "setDefaultIROffset", "   > wii2LEDTracker set defaultIrGameOffset {Left Offset} {Right Offset} {Top Offset} {Bottom Offset}\n"+
+                                    "     Explaination: set default IR game offset for Wii 2 LED tracking system\n"+
+                                    "     Example: Lichtknarre.exe --wii2LEDTracker set defaultIrGameOffset 1.2 1.5 2.3 1.2\n"+
+                                    "     Floating values are with dot format. Maximal value:" + DetectionDefaultConst.maxIROffset + " Minimal value:" + DetectionDefaultConst.minIROffset }
+        };
+        /// <summary>
+        /// cmdMessage has all from cmdExplaination needed messages.
+        /// </summary>
+        public Dictionary<string, string> cmdMessages = new Dictionary<string, string>()
+        {
+            { "defaultIRGameOffsetOutOfRangeOrNotEnoughParam", "\n    > offsets out of range or you missed a parameter. " }
+        };
+        /// <summary>
+        /// Function ist returning the CommandlineMessageDictonary instance
+        /// </summary>
+        /// <returns>The only instance of the CommandlineMessageDictonary.</returns>
+        public static CommandlineMessageDictonary getInstance()
+        {
+            if (instance == null)
+            {
+                instance = new CommandlineMessageDictonary();
+            }
+            return instance;
+        }
+
+        private CommandlineMessageDictonary()
+        {
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using ClassLibraryPlugin;
+using SharedGenericComponents;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using WiimoteLib;
+
+namespace SpecificComponents.Detect
+{
+    public class DetectAxis
+    {
+        public delegate void DelegateOnPreviewUpdate(Image graphic, string deviceId);
+
+        public delegate void DelegateOnCalibrationFinnished();
+
+        private DetectAixsIRPreview detectAixsIRPreview;
+        private DetectAxisIRCalibration detectAxisIRCalibration;
+        private DetectAxisIRDetection detectAxisIRDetection;
+        private CommonKonfigurator commonKonfigurator;
+        private AppInfoSingleton appInfo;
+
+        private string deviceId;
+
+
+
+        public static DetectAxis create(
+            string deviceId
+        ) {
+            DetectAixsIRPreview detectAixsIRPreview = DetectAixsIRPreview.create(2); // min 1, normal 2, unbalanced 4, slow 8
+            DetectAxisIRDetection detectAxisIRDetection = DetectAxisIRDetection.create(
+                detectAixsIRPreview
+            );
+            DetectAxisIRCalibration detectAxisIRCalibration = DetectAxisIRCalibration.create(
+                detectAixsIRPreview,
+                detectAxisIRDetection
+            );
+            return new DetectAxis(
+                deviceId,
+                detectAixsIRPreview,
+                detectAxisIRCalibration,
+                detectAxisIRDetection,
+                CommonKonfigurator.getInstance(),
+                AppInfoSingleton.getInstance()
+            );
+        }
+
+        private List<Image> triggerBufferImageList = new List<Image>();
+
+        private DetectAxis(
+            string deviceId,
+            DetectAixsIRPreview detectAixsIRPreview,
+            DetectAxisIRCalibration detectAxisIRCalibration,
+            DetectAxisIRDetection detectAxisIRDetection,
+            CommonKonfigurator commonKonfigurator,
+            AppInfoSingleton appInfo
+        ) {
+            this.deviceId = deviceId;
+            this.detectAixsIRPreview = detectAixsIRPreview;
+            this.detectAxisIRCalibration = detectAxisIRCalibration;
+            this.detectAxisIRDetection = detectAxisIRDetection;
+            this.commonKonfigurator = commonKonfigurator;
+            this.appInfo = appInfo;
+        }
+
+        public bool detect(ref DeviceInfo deviceInfo, WiimoteChangedEventArgs args)
+        {
+
+            //// initial value declaration
+            Axis fourLEDAxis = new Axis(
+                (byte)0,
+                "2 LED system target"
+            );
+            // thumbstick axis 
+            Axis nunChuckAxis = new Axis(
+                (byte)1,
+                "Nunchuck thumbstick"
+            );
+
+            deviceInfo.axisStates = new AxisList();
+            deviceInfo.axisStates.Add(fourLEDAxis);
+            deviceInfo.axisStates.Add(nunChuckAxis);
+
+            setupNunChuckAxis(ref nunChuckAxis, args);
+            setup2LEDAxis(ref fourLEDAxis, args);
+
+            return (this.detectAxisIRCalibration.calibrationState != -1);
+        }
+
+        private void setupNunChuckAxis(ref Axis nunChuckAxis, WiimoteChangedEventArgs args)
+        {
+            WiimoteState wiimoteState = args.WiimoteState;
+
+            // set nunchuck axis
+            nunChuckAxis.percentX = wiimoteState.NunchukState.Joystick.X * 100F + 50f;
+            nunChuckAxis.percentY = wiimoteState.NunchukState.Joystick.Y * 100F + 50f;
+        }
+
+        private void setup2LEDAxis(ref Axis fourLEDAxis, WiimoteChangedEventArgs args)
+        {
+            WiimoteState wiimoteState = args.WiimoteState;
+
+            // currently calibrationHandling and cam stream to window
+            if (this.appInfo.showCamPreview() || this.detectAxisIRCalibration.calibrationState != -1)
+            {
+                this.detectAixsIRPreview.clearPreview();
+                this.detectAixsIRPreview.showCalibration(this.detectAxisIRCalibration.calibrationState);
+                this.detectAixsIRPreview.showPreviewIRs(wiimoteState);
+            }
+
+            // detect with current calibration state
+            this.detectAxisIRDetection.detect2LEDIRPattern(ref fourLEDAxis, args);
+
+            this.detectAxisIRCalibration.calibrationFor2LEDs(
+                args
+            );
+
+            // update preview
+            if (this.appInfo.showCamPreview() || this.detectAxisIRCalibration.calibrationState != -1)
+            {
+                this.triggerUpdateIR();
+            }
+        }
+
+        public event DelegateOnPreviewUpdate onPreviewUpdate;
+        public event DetectAxisIRCalibration.DelegateOnCalibrationFinnished onCalibrationFinnished
+        {
+            add
+            {
+                this.detectAxisIRCalibration.onCalibrationFinnished += value;
+            }
+            remove
+            {
+                this.detectAxisIRCalibration.onCalibrationFinnished -= value;
+            }
+        }
+
+        private void triggerUpdateIR()
+        {
+            lock(this.detectAixsIRPreview.previewImage)
+            {
+                Image triggerImg = new Bitmap(this.detectAixsIRPreview.previewImage.Clone() as Image);
+
+                if(triggerBufferImageList.Count > 10)
+                {
+                    triggerBufferImageList.RemoveAt(0);
+                }
+                int thisImg = triggerBufferImageList.Count;
+                triggerBufferImageList.Add(triggerImg);
+
+                foreach (
+                    Delegate d in onPreviewUpdate.GetInvocationList()
+                )
+                {
+                    d.DynamicInvoke(triggerBufferImageList[thisImg], deviceId);
+                }
+            }
+        }
+
+        // need full screen for calibration point calculation
+        public void startDeviceCalibration(System.Windows.Forms.Screen screen, int calibrationState)
+        {
+            this.detectAxisIRCalibration.startDeviceCalibration(screen, calibrationState);
+        }
+
+        public void stopDeviceCalibration()
+        {
+            this.detectAxisIRCalibration.stopDeviceCalibration();
+            Delay.executeAfter(200, () => { // remove preview and add after fixed delay
+                this.detectAixsIRPreview.clearPreview();
+                this.triggerUpdateIR();
+            });
+        }
+
+        public void setCalibrationMouseMove(float x, float y, float width, float height)
+        {
+            this.detectAixsIRPreview.setCalibrationMouseMove(x, y, width, height);
+        }
+
+        public void setCalibrationMouseClick(float x, float y, float width, float height)
+        {
+            this.detectAixsIRPreview.setCalibrationMouseClick(x, y, width, height);
+        }
+    }
+}
