@@ -11,7 +11,7 @@ namespace ClassLibraryPlugin
         public int id;
         public string name;
 
-        public Axis(int id, string name, float? percentX, float? percentY)
+        public Axis(int id, string name, float? percentX = null, float? percentY = null)
         {
             this.percentX = percentX;
             this.percentY = percentY;
