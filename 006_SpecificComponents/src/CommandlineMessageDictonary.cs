@@ -15,9 +15,9 @@ namespace SpecificComponents
         /// </summary>
         public Dictionary<string, string> cmdExplainations = new Dictionary<string, string>()
         {
-            { "setDefaultIROffset", "   > wii2LEDTracker set defaultIrGameOffset {Left Offset} {Right Offset} {Top Offset} {Bottom Offset}\n"+
+            { "setDefaultIROffset", "   > wii4LEDTracker set defaultIrGameOffset {Left Offset} {Right Offset} {Top Offset} {Bottom Offset}\n"+
                                     "     Explaination: set default IR game offset for Wii 2 LED tracking system\n"+
-                                    "     Example: Lichtknarre.exe --wii2LEDTracker set defaultIrGameOffset 1.2 1.5 2.3 1.2\n"+
+                                    "     Example: Lichtknarre.exe --wii4LEDTracker set defaultIrGameOffset 1.2 1.5 2.3 1.2\n"+
                                     "     Floating values are with dot format. Maximal value:" + DetectionDefaultConst.maxIROffset + " Minimal value:" + DetectionDefaultConst.minIROffset }
         };
         /// <summary>

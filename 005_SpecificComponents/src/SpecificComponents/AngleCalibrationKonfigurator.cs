@@ -310,7 +310,7 @@ namespace SpecificComponents
             setDefaultAspectRatioY(aspectRatioY);
             setDefaultAngleTollerance(angleTollerance);
             setDefaultMessurePoints(messurePoints);
-            setHorizontalDistance(horizontalDistance);
+            setDefaultHorizontalDistance(horizontalDistance);
         }
 
         public void refreshAllAngleConfigurationsForOtherGunsBasedOnDefault()
@@ -328,6 +328,7 @@ namespace SpecificComponents
                 angleCalibrationKonfigurator.updateAspectRatioYBasedOnDefault();
                 angleCalibrationKonfigurator.updateAngleTolleranceBasedOnDefault();
                 angleCalibrationKonfigurator.updateMessurePointsBasedOnDefault();
+                angleCalibrationKonfigurator.updateHorizontalDistanceBasedOnDefault();
                 angleCalibrationKonfigurator.triggerCalibrationChanged();
             }
         }

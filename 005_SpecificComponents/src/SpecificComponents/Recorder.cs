@@ -18,7 +18,7 @@ namespace SpecificComponents
         private HighResolutionTimer timer;
         private double timerElapsedTime;
         private int index;
-        public static event EventHandler<RecEvent> onPlaybackEventList;
+        public event EventHandler<RecEvent> onPlaybackEventList;
 
         public Recorder(string deviceId, Wiimote wm)
         {

@@ -22,6 +22,7 @@ namespace Wii4LEDsTracker
 
 
         private SettingControl settingControl;
+        private Commandline commandline;
         WiimoteCollection mWC;
         DeviceDictonaryManager deviceList = DeviceDictonaryManager.getInstance();
 
@@ -42,6 +43,7 @@ namespace Wii4LEDsTracker
 
             initSettingsControl();
             initWiimoteConnect();
+            commandline = Commandline.create();
 
             Delay.executeAfter(1000, () =>
             {

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SpecificComponents
+{
+    //list of the messured angles of one point
+    class messureAngleList : List<messureAngle>
+    {
+    }
+}
