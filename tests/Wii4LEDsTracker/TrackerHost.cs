@@ -65,6 +65,13 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
         {
             ui(() => { plugin.onTrackerDeInit(); Application.ExitThread(); });
             Directory.SetCurrentDirectory(oldCurrentDirectory);
+            try
+            {
+                Directory.Delete(folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         public void ui(Action action)
@@ -87,13 +94,6 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
         public void setRemote(string serial, params WiimoteState[] states)
         {
             File.WriteAllText(Path.Combine(folder, "remotes", serial + ".json"), JsonConvert.SerializeObject(states));
-        }
-
-        // states looping between released and pressed A
-        public void setRemoteTappingA(string serial, WiimoteState released, WiimoteState pressed)
-        {
-            pressed.ButtonState.A = true;
-            setRemote(serial, Enumerable.Repeat(released, 8).Concat(Enumerable.Repeat(pressed, 8)).ToArray());
         }
 
         public string remoteOut(string serial)

@@ -76,7 +76,10 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
             var detection = device("G2").detection;
             try
             {
-                host.setRemoteTappingA("G2", pattern(lineY: 325), pattern(lineY: 325));
+                // aimed at the middle (50/50), tapping A
+                var pressed = pattern(lineY: 325);
+                pressed.ButtonState.A = true;
+                host.setRemote("G2", Enumerable.Repeat(pattern(lineY: 325), 8).Concat(Enumerable.Repeat(pressed, 8)).ToArray());
                 host.clickTabButton("G2", "Angle calibration");
                 waitFor(() => detection.calibrationState == -1 && !detection.takeCalibrationSnapshot, "angle calibration ended");
                 Assert.InRange(iniFloat("defaultAngleTollerance"), 7f, 8f);
@@ -87,7 +90,7 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
 
                 host.clickTabButton("G2", "Offset calibration");
                 waitFor(() => detection.calibrationState == -1 && !detection.takeCalibrationSnapshot, "offset calibration ended");
-                // aimed at the middle (50/50): the dots are at 25 and 75 percent
+                // the dots to shoot are at 25 and 75 percent
                 Assert.InRange(iniFloat("defaultRatioLeftOffset"), 24f, 26f);
                 Assert.InRange(iniFloat("defaultRatioRightOffset"), -26f, -24f);
                 Assert.InRange(iniFloat("defaultRatioTopOffset"), 24f, 26f);
