@@ -31,7 +31,7 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
         public readonly ConcurrentQueue<KeyValuePair<string, DeviceInfo>> updates = new ConcurrentQueue<KeyValuePair<string, DeviceInfo>>();
         public global::Wii4LEDsTracker.Wii4LEDsTracker plugin;
         private string oldCurrentDirectory = Directory.GetCurrentDirectory();
-        private Control invoker;
+        private Form invoker;
 
         public TrackerHost()
         {
@@ -43,8 +43,9 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
             var ready = new ManualResetEvent(false);
             var uiThread = new Thread(() =>
             {
-                invoker = new Control();
-                invoker.CreateControl();
+                // the program's window, so that Delay hands the plugin's callbacks to this thread
+                invoker = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(-2000, -2000), ShowInTaskbar = false };
+                invoker.Show();
                 plugin = new global::Wii4LEDsTracker.Wii4LEDsTracker();
                 plugin.onDeviceConnected += (id, info) => connected.Enqueue(id);
                 plugin.onDeviceDisconnected += (id, info) => disconnected.Enqueue(id);
