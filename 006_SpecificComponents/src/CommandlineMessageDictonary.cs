@@ -18,14 +18,18 @@ namespace SpecificComponents
             { "setDefaultIROffset", "   > wii2LEDTracker set defaultIrGameOffset {Left Offset} {Right Offset} {Top Offset} {Bottom Offset}\n"+
                                     "     Explaination: set default IR game offset for Wii 2 LED tracking system\n"+
                                     "     Example: Lichtknarre.exe --wii2LEDTracker set defaultIrGameOffset 1.2 1.5 2.3 1.2\n"+
-                                    "     Floating values are with dot format. Maximal value:" + DetectionDefaultConst.maxIROffset + " Minimal value:" + DetectionDefaultConst.minIROffset }
+                                    "     Floating values are with dot format. Maximal value:" + DetectionDefaultConst.maxIROffset + " Minimal value:" + DetectionDefaultConst.minIROffset },
+            { "setConnectorPlugin", "   > set connectorplugin {player} {connector identifier}\n"+
+                                    "     Explaination: set the connector plugin of a player (player 1 is the first)\n"+
+                                    "     Example: Lichtknarre.exe --set connectorplugin 1 MouseConnector" }
         };
         /// <summary>
         /// cmdMessage has all from cmdExplaination needed messages.
         /// </summary>
         public Dictionary<string, string> cmdMessages = new Dictionary<string, string>()
         {
-            { "defaultIRGameOffsetOutOfRangeOrNotEnoughParam", "\n    > offsets out of range or you missed a parameter. " }
+            { "defaultIRGameOffsetOutOfRangeOrNotEnoughParam", "\n    > offsets out of range or you missed a parameter. " },
+            { "playerDoNotExist", "\n    > this player does not exist. Known players: " }
         };
         /// <summary>
         /// Function ist returning the CommandlineMessageDictonary instance

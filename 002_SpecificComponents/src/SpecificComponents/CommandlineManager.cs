@@ -38,7 +38,7 @@ namespace SpecificComponents
             server.Start(12345);
             server.ReceivedRequest += new EventHandler<ReceivedRequestEventArgs>((sender, args) =>
             {
-                consoleParams = args.Request.Split('-');
+                consoleParams = args.Request.Split(new[] { @"--" }, StringSplitOptions.None);
                 applyAppStatus();
 
                 args.Response = "roger";

@@ -111,7 +111,7 @@ namespace SpecificComponents
 
                     if (parameter.Contains("set connectorplugin"))
                     {
-                        string[] spplited = parameter.Remove(0, 20).Split(' ');
+                        string[] spplited = parameter.Remove(0, 20).Trim().Split(' ');
                         List<string> pluginIdentifierList = connectorPluginKonfigurator.getPluginIdentifierList();
                         if (spplited.Length != 2 || !int.TryParse(spplited[0].Trim(), out playerIndex) || !pluginIdentifierList.Contains(spplited[1].Trim()))
                         {

@@ -1,0 +1,141 @@
+using ClassLibraryPlugin;
+using SharedGenericComponents;
+using SpecificComponents;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Lichtknarre.Tests.MainApp
+{
+    // The main app's tests change the current directory and WIIMOTE_STANDIN_DIR of the process and use the fixed IPC port.
+    [CollectionDefinition("MainApp", DisableParallelization = true)]
+    public class MainAppCollection
+    {
+    }
+
+    /**
+     * Starts the main app's backend as Program.Main does, in one temporary app folder (a copy of the built out/ folder
+     * with the plugin DLLs) as current directory, with the stand-in remotes of a fresh folder.
+     */
+    static class MainAppHost
+    {
+        public static readonly string repoDir = findRepoDir();
+        public static readonly string appDir = createAppDir();
+        public static string remotesDir;
+        public static PlayersManager playersManager;
+        public static Dictionary<int, Player> players = new Dictionary<int, Player>();
+
+        private static string findRepoDir()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "out", "Lichtknarre.exe"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        private static string createAppDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lichtknarre-mainapp-" + Guid.NewGuid().ToString("N"));
+            foreach (string sub in new[] { "", "TrackerPlugins", "ConnectorPlugins" })
+            {
+                Directory.CreateDirectory(Path.Combine(dir, sub));
+                foreach (string file in Directory.GetFiles(Path.Combine(repoDir, "out", sub)).Where(f => !f.EndsWith(".ini") && !f.EndsWith(".pdb")))
+                    File.Copy(file, Path.Combine(dir, sub, Path.GetFileName(file)));
+            }
+            return dir;
+        }
+
+        /**
+         * A fresh start: the plugins of the last start de-initialized, no ini files, the singletons new.
+         * The UI thread is the test's thread (Delay posts to it), pumped by waitFor.
+         */
+        public static void start(bool trackerEnabled, bool rememberDevices, params string[] remotes)
+        {
+            stop();
+            Environment.CurrentDirectory = appDir;
+            foreach (string ini in Directory.GetFiles(appDir, "*.ini", SearchOption.AllDirectories)) File.Delete(ini);
+            // Only what differs from a first start (Wii4LEDsTracker disabled, remember devices on) is written.
+            IniFile settings = new IniFile("TrackerPlugins/Wii2LEDsTracker.ini");
+            if (trackerEnabled) settings.Write("trackerPluginSettings", "[{\"enabled\":true,\"identifier\":\"Wii4LEDsTracker\"}]", "trackerPlugin");
+            if (!rememberDevices) settings.Write("playerRememberDevices", "false", "player");
+            remotesDir = Path.Combine(appDir, "remotes-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(remotesDir);
+            Environment.SetEnvironmentVariable("WIIMOTE_STANDIN_DIR", remotesDir);
+            foreach (string serial in remotes) addRemote(serial);
+            restart();
+        }
+
+        // Starts again on the same ini files and remotes.
+        public static void restart()
+        {
+            stop();
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            playersManager = PlayersManager.getInstance();
+            playersManager.onPlayerListChanged += (list, count, scrollTo) => players = list;
+        }
+
+        public static void stop()
+        {
+            if (playersManager != null)
+                foreach (TrackerPluginKonfiguratorInfo info in TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Where(i => i.enabled))
+                    TrackerPluginDLLInstancePool.getInstance(info.pluginIdentifier).onTrackerDeInit();
+            playersManager = null;
+            players = new Dictionary<int, Player>();
+            foreach (Type type in typeof(PlayersManager).Assembly.GetTypes())
+            {
+                FieldInfo instance = type.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+                if (instance != null && !type.IsGenericTypeDefinition) instance.SetValue(null, null);
+            }
+            ((Dictionary<string, TrackerPlugin>)typeof(TrackerPluginDLLInstancePool).GetField("instancePool", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        // A stand-in remote showing the sample remote's frames.
+        public static void addRemote(string serial)
+        {
+            File.Copy(Path.Combine(repoDir, "stubs", "sample-remotes", "sample.json"), Path.Combine(remotesDir, serial + ".json"));
+        }
+
+        public static string remoteOut(string serial)
+        {
+            string path = Path.Combine(remotesDir, serial + ".out");
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        public static string deviceOf(int playerIndex)
+        {
+            return players.ContainsKey(playerIndex) && players[playerIndex].deviceIsConnected ? players[playerIndex].actualUsedDeviceSettings.deviceId : null;
+        }
+
+        public static TrackerPlugin tracker()
+        {
+            return TrackerPluginDLLInstancePool.getInstance("Wii4LEDsTracker");
+        }
+
+        // Raises an event of the (not initialized) tracker plugin as if it came from a device, e.g. ("onDeviceConnected", "dev1").
+        public static void raiseTrackerEvent(string eventName, string deviceId)
+        {
+            Delegate handlers = (Delegate)tracker().GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tracker());
+            handlers.DynamicInvoke(deviceId, tracker().getTrackerInfo());
+        }
+
+        public static void waitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        public static string iniValue(string file, string key, string section)
+        {
+            return new IniFile(file).Read(key, section);
+        }
+    }
+}
