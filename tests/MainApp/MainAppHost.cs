@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -24,6 +25,40 @@ namespace Lichtknarre.Tests.MainApp
      */
     static class MainAppHost
     {
+        private static Control uiControl;
+
+        /**
+         * Runs a test on the one UI thread of these tests, as the program runs on its main thread; waitFor pumps it.
+         * Under Mono every WindowsFormsSynchronizationContext (so Delay and the plugins' callbacks) posts to one control,
+         * made by the first thread that made such a context, in a test run maybe another test's thread that no longer
+         * pumps: it is pointed at this thread, which keeps its message loop for the whole run.
+         */
+        public static void onUiThread(Action test)
+        {
+            if (uiControl == null)
+            {
+                ManualResetEventSlim ready = new ManualResetEventSlim();
+                Thread uiThread = new Thread(() =>
+                {
+                    uiControl = new Control();
+                    uiControl.CreateControl();
+                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, uiControl);
+                    ready.Set();
+                    Application.Run();
+                });
+                uiThread.IsBackground = true;
+                uiThread.SetApartmentState(ApartmentState.STA);
+                uiThread.Start();
+                ready.Wait();
+            }
+            ExceptionDispatchInfo error = null;
+            uiControl.Invoke((Action)(() =>
+            {
+                try { test(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+            }));
+            error?.Throw();
+        }
+
         public static readonly string repoDir = findRepoDir();
         public static readonly string appDir = createAppDir();
         public static string remotesDir;
@@ -50,15 +85,15 @@ namespace Lichtknarre.Tests.MainApp
         }
 
         /**
-         * A fresh start: the plugins of the last start de-initialized, no ini files, the singletons new.
-         * The UI thread is the test's thread (Delay posts to it), pumped by waitFor.
+         * A fresh start: the plugins of the last start de-initialized, no ini files.
+         * Delay posts to the UI thread, which waitFor pumps.
          */
         public static void start(bool trackerEnabled, bool rememberDevices, params string[] remotes)
         {
             stop();
             Environment.CurrentDirectory = appDir;
+            // No ini files; only what differs from a first start (Wii4LEDsTracker disabled, remember devices on) is written.
             foreach (string ini in Directory.GetFiles(appDir, "*.ini", SearchOption.AllDirectories)) File.Delete(ini);
-            // Only what differs from a first start (Wii4LEDsTracker disabled, remember devices on) is written.
             IniFile settings = new IniFile("TrackerPlugins/Wii2LEDsTracker.ini");
             if (trackerEnabled) settings.Write("trackerPluginSettings", "[{\"enabled\":true,\"identifier\":\"Wii4LEDsTracker\"}]", "trackerPlugin");
             if (!rememberDevices) settings.Write("playerRememberDevices", "false", "player");
@@ -73,24 +108,32 @@ namespace Lichtknarre.Tests.MainApp
         public static void restart()
         {
             stop();
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            startedAt = DateTime.Now;
             playersManager = PlayersManager.getInstance();
             playersManager.onPlayerListChanged += (list, count, scrollTo) => players = list;
         }
+
+        private static DateTime startedAt;
 
         public static void stop()
         {
             if (playersManager != null)
                 foreach (TrackerPluginKonfiguratorInfo info in TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Where(i => i.enabled))
+                {
+                    // Wii4LEDsTracker looks for remotes 2 s after its start; later it would take the next start's remotes.
+                    waitFor(() => DateTime.Now > startedAt.AddMilliseconds(2500));
                     TrackerPluginDLLInstancePool.getInstance(info.pluginIdentifier).onTrackerDeInit();
+                }
             playersManager = null;
             players = new Dictionary<int, Player>();
-            foreach (Type type in typeof(PlayersManager).Assembly.GetTypes())
-            {
-                FieldInfo instance = type.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
-                if (instance != null && !type.IsGenericTypeDefinition) instance.SetValue(null, null);
-            }
-            ((Dictionary<string, TrackerPlugin>)typeof(TrackerPluginDLLInstancePool).GetField("instancePool", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            // The singletons of the main app and the plugins anew, as in a new process.
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => new[] { "Lichtknarre", "Wii4LEDsTracker", "MouseConnector" }.Contains(a.GetName().Name)))
+                foreach (Type type in assembly.GetTypes().Where(t => !t.Name.Contains("<") && !t.IsGenericTypeDefinition))
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => !f.FieldType.IsValueType && !f.IsLiteral && !f.Name.Contains("<")))
+                    {
+                        if (field.GetValue(null) is System.Collections.IDictionary pool) pool.Clear();
+                        else field.SetValue(null, null);
+                    }
         }
 
         // A stand-in remote showing the sample remote's frames.
@@ -120,6 +163,15 @@ namespace Lichtknarre.Tests.MainApp
         {
             Delegate handlers = (Delegate)tracker().GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tracker());
             handlers.DynamicInvoke(deviceId, tracker().getTrackerInfo());
+        }
+
+        // What CommandlineManager does with a command line, with a timestamp of its own.
+        public static void sendCommandline(string commandline, long timestamp)
+        {
+            AppInfo appInfo = AppInfoStatus.getInstance().getActualAppInfoStatus();
+            appInfo.consoleParameters = commandline.Split(new[] { "--" }, StringSplitOptions.None);
+            appInfo.lastConsoleParametersTimestamp = timestamp;
+            AppInfoStatus.getInstance().setActualAppInfoStatus(appInfo);
         }
 
         public static void waitFor(Func<bool> condition, int milliseconds = 10000)

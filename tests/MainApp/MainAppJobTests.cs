@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -20,7 +19,7 @@ namespace Lichtknarre.Tests.MainApp
     {
         public void Dispose()
         {
-            stop();
+            onUiThread(stop);
         }
 
         private static T find<T>(Control parent, Func<T, bool> match) where T : Control
@@ -37,147 +36,156 @@ namespace Lichtknarre.Tests.MainApp
         [Fact]
         public void FirstStartWithoutIni_ListsWii4LEDsTrackerDisabled_EnablingAppliesAtTheNextStart()
         {
-            start(false, true);
-            using (MainForm form = new MainForm())
+            onUiThread(() =>
             {
-                form.Show();
-                Application.DoEvents();
-                GroupBox pluginBox = find<GroupBox>(form, box => box.Text.StartsWith("Wii4LEDsTracker"));
-                CheckBox enabled = find<CheckBox>(pluginBox, box => box.Text.StartsWith("enabled"));
-                Assert.False(enabled.Checked);
-                Assert.Null(tracker().getSettingsControl());
+                start(false, true);
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    CheckBox enabled = find<CheckBox>(form, box => box.Text.StartsWith("enabled"));
+                    Assert.False(enabled.Checked);
+                    Assert.Null(tracker().getSettingsControl());
 
-                enabled.Checked = true;
-                form.Close();
-            }
-            Assert.Contains("{\"enabled\":true,\"identifier\":\"Wii4LEDsTracker\"}", iniValue("TrackerPlugins/Wii2LEDsTracker.ini", "trackerPluginSettings", "trackerPlugin"));
+                    enabled.Checked = true;
+                    form.Close();
+                }
+                Assert.Contains("{\"enabled\":true,\"identifier\":\"Wii4LEDsTracker\"}", iniValue("TrackerPlugins/Wii2LEDsTracker.ini", "trackerPluginSettings", "trackerPlugin"));
 
-            restart();
-            Assert.True(TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Single(info => info.pluginIdentifier == "Wii4LEDsTracker").enabled);
-            Assert.NotNull(tracker().getSettingsControl());
+                restart();
+                Assert.True(TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Single(info => info.pluginIdentifier == "Wii4LEDsTracker").enabled);
+                Assert.NotNull(tracker().getSettingsControl());
+            });
         }
 
         [Fact]
         public void SampleRemotes_BecomePlayersWithMouseConnector_ShowLEDsTabsAndCursor_MoveAndDisconnect()
         {
-            start(true, false, "remoteA", "remoteB");
-            Cursor.Position = new Point(0, 0);
-            using (MainForm form = new MainForm())
+            onUiThread(() =>
             {
-                form.Show();
-                waitFor(() => deviceOf(0) == "remoteA" && deviceOf(1) == "remoteB");
-                Assert.Equal("MouseConnector", playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin.GetType().Name);
-                waitFor(() => remoteOut("remoteA").Contains("\"leds\": 1") && remoteOut("remoteB").Contains("\"leds\": 2"));
-                waitFor(() => find<TabPage>(form, page => page.Text == "Player 2: remoteB") != null);
-                Assert.Contains(tracker().getDeviceListItemControl("remoteA"), find<FlowLayoutPanel>(form, row => row.Controls.Count > 0 && row.Controls[0].Text == "Player 1").Controls.Cast<Control>());
-                waitFor(() => Cursor.Position != new Point(0, 0));
+                start(true, false, "remoteA", "remoteB");
+                Cursor.Position = new Point(0, 0);
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    waitFor(() => deviceOf(0) == "remoteA" && deviceOf(1) == "remoteB");
+                    Assert.Equal("MouseConnector", playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin.GetType().Name);
+                    waitFor(() => remoteOut("remoteA").Contains("\"leds\": 1") && remoteOut("remoteB").Contains("\"leds\": 2"));
+                    waitFor(() => find<TabPage>(form, page => page.Text == "Player 2: remoteB") != null);
+                    Assert.Contains(tracker().getDeviceListItemControl("remoteA"), find<FlowLayoutPanel>(form, row => row.Controls.Count > 0 && row.Controls[0].Text == "Player 1").Controls.Cast<Control>());
+                    waitFor(() => Cursor.Position != new Point(0, 0));
 
-                playersManager.moveDeviceDownForPlayerIndex(0);
-                Assert.Equal("remoteB", deviceOf(0));
-                Assert.Equal("remoteA", deviceOf(1));
-                waitFor(() => remoteOut("remoteA").Contains("\"leds\": 2") && remoteOut("remoteB").Contains("\"leds\": 1"));
-                Thread.Sleep(1000); // moves are debounced
-                playersManager.moveDeviceUpForPlayerIndex(1);
-                Assert.Equal("remoteA", deviceOf(0));
-                Assert.Equal("remoteB", deviceOf(1));
+                    playersManager.moveDeviceDownForPlayerIndex(0);
+                    Assert.Equal("remoteB", deviceOf(0));
+                    Assert.Equal("remoteA", deviceOf(1));
+                    waitFor(() => remoteOut("remoteA").Contains("\"leds\": 2") && remoteOut("remoteB").Contains("\"leds\": 1"));
+                    Thread.Sleep(1000); // moves are debounced
+                    playersManager.moveDeviceUpForPlayerIndex(1);
+                    Assert.Equal("remoteA", deviceOf(0));
+                    Assert.Equal("remoteB", deviceOf(1));
 
-                File.Delete(Path.Combine(remotesDir, "remoteB.json"));
-                waitFor(() => deviceOf(1) == null);
-                Assert.True(players.ContainsKey(1));
-                Assert.Equal("remoteA", deviceOf(0));
-                waitFor(() => find<TabPage>(form, page => page.Text.EndsWith("remoteB")) == null);
-                form.Close();
-            }
+                    File.Delete(Path.Combine(remotesDir, "remoteB.json"));
+                    waitFor(() => deviceOf(1) == null);
+                    Assert.True(players.ContainsKey(1));
+                    Assert.Equal("remoteA", deviceOf(0));
+                    waitFor(() => find<TabPage>(form, page => page.Text.EndsWith("remoteB")) == null);
+                    form.Close();
+                }
+            });
         }
 
         [Fact]
         public void RememberDevices_RemoteGetsItsSlotBackAfterRestart()
         {
-            start(true, true, "remoteA", "remoteB");
-            waitFor(() => deviceOf(0) == "remoteA" && deviceOf(1) == "remoteB");
+            onUiThread(() =>
+            {
+                start(true, true, "remoteA", "remoteB");
+                waitFor(() => deviceOf(0) == "remoteA" && deviceOf(1) == "remoteB");
 
-            File.Delete(Path.Combine(remotesDir, "remoteA.json"));
-            restart();
-            waitFor(() => deviceOf(1) == "remoteB");
-            Assert.True(players.ContainsKey(0));
-            Assert.Null(deviceOf(0));
+                File.Delete(Path.Combine(remotesDir, "remoteA.json"));
+                restart();
+                waitFor(() => deviceOf(1) == "remoteB");
+                Assert.True(players.ContainsKey(0));
+                Assert.Null(deviceOf(0));
+            });
         }
 
         [Fact]
         public void ConnectorChoiceFromWindowAndCommandline_SwitchesAndSaves_UnknownConnectorLogsExplanation()
         {
-            start(false, true);
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            ConnectorPlugin first = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-
-            // The window's connector choice calls the fassade.
-            LKMainAppConnectorCMDFassade.getInstance().switchToPlugin(0, "MouseConnector");
-            ConnectorPlugin chosen = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-            Assert.NotSame(first, chosen);
-            Assert.False(first.isInitialized());
-            Assert.Contains("\"selectedConnectorPlugin\":\"MouseConnector\"", iniValue("TrackerPlugins/Wii2LEDsTracker.ini", "playerSettings", "player"));
-
-            sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 1);
-            Assert.NotSame(chosen, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
-
-            StringWriter errors = new StringWriter();
-            TextWriter stderr = Console.Error;
-            Console.SetError(errors);
-            try
+            onUiThread(() =>
             {
-                ConnectorPlugin before = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-                sendCommandline("Lichtknarre.exe --set connectorplugin 1 Nope", 2);
-                Assert.Same(before, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
-                Assert.Contains(CommandlineMessageDictonary.getInstance().cmdExplainations["setConnectorPlugin"], errors.ToString());
-            }
-            finally
-            {
-                Console.SetError(stderr);
-            }
-        }
+                start(false, true);
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                ConnectorPlugin first = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
 
-        // What CommandlineManager does with a command line, with a timestamp of its own.
-        public static void sendCommandline(string commandline, long timestamp)
-        {
-            AppInfo appInfo = AppInfoStatus.getInstance().getActualAppInfoStatus();
-            appInfo.consoleParameters = commandline.Split(new[] { "--" }, StringSplitOptions.None);
-            appInfo.lastConsoleParametersTimestamp = timestamp;
-            AppInfoStatus.getInstance().setActualAppInfoStatus(appInfo);
+                // The window's connector choice calls the fassade.
+                LKMainAppConnectorCMDFassade.getInstance().switchToPlugin(0, "MouseConnector");
+                ConnectorPlugin chosen = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
+                Assert.NotSame(first, chosen);
+                Assert.False(first.isInitialized());
+                Assert.Contains("\"selectedConnectorPlugin\":\"MouseConnector\"", iniValue("TrackerPlugins/Wii2LEDsTracker.ini", "playerSettings", "player"));
+
+                sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 1);
+                Assert.NotSame(chosen, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
+
+                StringWriter errors = new StringWriter();
+                TextWriter stderr = Console.Error;
+                Console.SetError(errors);
+                try
+                {
+                    ConnectorPlugin before = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 Nope", 2);
+                    Assert.Same(before, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
+                    Assert.Contains("> set connectorplugin {player} {connector identifier}", errors.ToString());
+                }
+                finally
+                {
+                    Console.SetError(stderr);
+                }
+            });
         }
 
         [Fact]
         public void SecondStart_HandsItsCommandlineToTheRunningOneAndExits()
         {
-            start(true, true, "remoteA");
-            waitFor(() => deviceOf(0) == "remoteA");
-            ConnectorPlugin before = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-            CommandlineManager.getInstance().processCommandline(false, () => { });
-            Thread.Sleep(4000); // the first start listens after 4 s
-            Application.DoEvents();
-
-            // The first start holds the lock, as Program.Main does.
-            using (FileStream running = new FileStream(Path.Combine(Path.GetTempPath(), "Lichtknarre.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+            onUiThread(() =>
             {
-                running.Lock(0, 1);
-                Process second = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(appDir, "Lichtknarre.exe") + "\" --set connectorplugin 1 MouseConnector --wii4LEDTracker set defaultIrGameOffset 1 2 3 -4") { UseShellExecute = false });
-                Assert.True(second.WaitForExit(30000));
-                Assert.Equal(0, second.ExitCode);
-            }
-            Assert.NotSame(before, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
-            Assert.Equal("1", iniValue("TrackerPlugins/Wii4LEDsTracker.ini", "defaultRatioLeftOffset", "angleCalibration"));
-            Assert.Equal("-4", iniValue("TrackerPlugins/Wii4LEDsTracker.ini", "defaultRatioBottomOffset", "angleCalibration"));
+                start(true, true, "remoteA");
+                waitFor(() => deviceOf(0) == "remoteA");
+                ConnectorPlugin before = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
+                CommandlineManager.getInstance().processCommandline(false, () => { });
+                // The first start listens after 4 s; a command line is new when its second is.
+                waitFor(() => AppInfoStatus.getInstance().getActualAppInfoStatus().lastConsoleParametersTimestamp != 0);
+                Thread.Sleep(1000);
+
+                // The first start holds the lock, as Program.Main does.
+                using (FileStream running = new FileStream(Path.Combine(Path.GetTempPath(), "Lichtknarre.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+                {
+                    running.Lock(0, 1);
+                    Process second = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(appDir, "Lichtknarre.exe") + "\" --set connectorplugin 1 MouseConnector --wii4LEDTracker set defaultIrGameOffset 1 2 3 -4") { UseShellExecute = false });
+                    Assert.True(second.WaitForExit(30000));
+                    Assert.Equal(0, second.ExitCode);
+                }
+                Assert.NotSame(before, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
+                Assert.Equal("1", iniValue("TrackerPlugins/Wii4LEDsTracker.ini", "defaultRatioLeftOffset", "angleCalibration"));
+                Assert.Equal("-4", iniValue("TrackerPlugins/Wii4LEDsTracker.ini", "defaultRatioBottomOffset", "angleCalibration"));
+            });
         }
 
         [Fact]
         public void ConnectorRumbleStatus_ReachesTheRemote()
         {
-            start(true, false, "remoteA");
-            waitFor(() => deviceOf(0) == "remoteA");
-            ConnectorPlugin connector = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-            Delegate onUpdateConnectorStatus = (Delegate)connector.GetType().GetField("onUpdateConnectorStatus", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connector);
+            onUiThread(() =>
+            {
+                start(true, false, "remoteA");
+                waitFor(() => deviceOf(0) == "remoteA" && remoteOut("remoteA").Contains("\"rumble\": false"));
 
-            onUpdateConnectorStatus.DynamicInvoke(new ConnectorStatus(new RumbleChannelList() { new RumbleChannel("rumble", true) }));
-            waitFor(() => remoteOut("remoteA").Contains("\"rumble\": true"));
+                // MouseConnector rumbles while A is held (its "Rumble on A" is on by default).
+                string path = Path.Combine(remotesDir, "remoteA.json");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("{\"AccelState\"", "{\"ButtonState\":{\"A\":true},\"AccelState\""));
+                waitFor(() => remoteOut("remoteA").Contains("\"rumble\": true"));
+            });
         }
     }
 }

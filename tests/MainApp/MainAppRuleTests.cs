@@ -15,88 +15,100 @@ namespace Lichtknarre.Tests.MainApp
     {
         public void Dispose()
         {
-            stop();
+            onUiThread(stop);
         }
 
         [Fact]
         public void NewDevice_TakesFirstFreeSlot_WithRememberTheSlotsOfRememberedDevicesStayFree()
         {
-            start(false, false);
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            raiseTrackerEvent("onDeviceConnected", "dev2");
-            raiseTrackerEvent("onDeviceDisconnected", "dev1");
-            Assert.Null(deviceOf(0));
-            raiseTrackerEvent("onDeviceConnected", "dev3");
-            Assert.Equal("dev3", deviceOf(0));
+            onUiThread(() =>
+            {
+                start(false, false);
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                raiseTrackerEvent("onDeviceConnected", "dev2");
+                raiseTrackerEvent("onDeviceDisconnected", "dev1");
+                Assert.Null(deviceOf(0));
+                raiseTrackerEvent("onDeviceConnected", "dev3");
+                Assert.Equal("dev3", deviceOf(0));
 
-            start(false, true);
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            raiseTrackerEvent("onDeviceConnected", "dev2");
-            raiseTrackerEvent("onDeviceDisconnected", "dev1");
-            raiseTrackerEvent("onDeviceConnected", "dev3");
-            Assert.Equal("dev3", deviceOf(2));
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            Assert.Equal("dev1", deviceOf(0));
+                start(false, true);
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                raiseTrackerEvent("onDeviceConnected", "dev2");
+                raiseTrackerEvent("onDeviceDisconnected", "dev1");
+                raiseTrackerEvent("onDeviceConnected", "dev3");
+                Assert.Equal("dev3", deviceOf(2));
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                Assert.Equal("dev1", deviceOf(0));
+            });
         }
 
         [Fact]
         public void MoveDownAndUp_SwapDevicesAndRememberedDevices_RepeatsWithinASecondAreDropped()
         {
-            start(false, true);
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            raiseTrackerEvent("onDeviceConnected", "dev2");
+            onUiThread(() =>
+            {
+                start(false, true);
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                raiseTrackerEvent("onDeviceConnected", "dev2");
 
-            playersManager.moveDeviceDownForPlayerIndex(0);
-            playersManager.moveDeviceUpForPlayerIndex(1);
-            Assert.Equal("dev2", deviceOf(0));
-            Assert.Equal("dev1", deviceOf(1));
-            Assert.Equal(new[] { "dev2", "dev1" }, Enumerable.Range(0, 2).Select(i => PlayerKonfigurator.getInstance().getPlayerSettingByIndex(i).preferedDeviceId));
+                playersManager.moveDeviceDownForPlayerIndex(0);
+                playersManager.moveDeviceUpForPlayerIndex(1);
+                Assert.Equal("dev2", deviceOf(0));
+                Assert.Equal("dev1", deviceOf(1));
+                Assert.Equal(new[] { "dev2", "dev1" }, Enumerable.Range(0, 2).Select(i => PlayerKonfigurator.getInstance().getPlayerSettingByIndex(i).preferedDeviceId));
 
-            Thread.Sleep(1000);
-            playersManager.moveDeviceDownForPlayerIndex(1);
-            Assert.Null(deviceOf(1));
-            Assert.Equal("dev1", deviceOf(2));
+                Thread.Sleep(1000);
+                playersManager.moveDeviceDownForPlayerIndex(1);
+                Assert.Null(deviceOf(1));
+                Assert.Equal("dev1", deviceOf(2));
 
-            Thread.Sleep(1000);
-            playersManager.moveDeviceUpForPlayerIndex(2);
-            Assert.Equal("dev1", deviceOf(1));
-            Assert.Null(deviceOf(2));
+                Thread.Sleep(1000);
+                playersManager.moveDeviceUpForPlayerIndex(2);
+                Assert.Equal("dev1", deviceOf(1));
+                Assert.Null(deviceOf(2));
+            });
         }
 
         [Fact]
         public void Plugins_AreTheDllsOfTheirFolders_TrackerOncePerIdentifier_ConnectorNewPerCall()
         {
-            start(false, true);
-            Assert.Equal(new[] { "Wii4LEDsTracker" }, TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Select(info => info.pluginIdentifier));
-            Assert.Equal(new[] { "MouseConnector" }, ConnectorPluginKonfigurator.getInstance().getPluginIdentifierList());
-            Assert.Same(tracker(), TrackerPluginDLLInstancePool.getInstance("Wii4LEDsTracker"));
-            Assert.NotSame(ConnectorPluginDllLoader.create().loadDll("MouseConnector").connectorPlugin, ConnectorPluginDllLoader.create().loadDll("MouseConnector").connectorPlugin);
-            Assert.Equal(tracker().getTrackerInfo().name, LKMainAppTrackerCMDFassade.getInstance().getListOfTrackerPlugins()["Wii4LEDsTracker"].name);
-            Assert.Equal("Mouse", LKMainAppConnectorCMDFassade.getInstance().getConnectorInfoList()["MouseConnector"].name);
+            onUiThread(() =>
+            {
+                start(false, true);
+                Assert.Equal(new[] { "Wii4LEDsTracker" }, TrackerPluginKonfigurator.getInstance().getTrackerPluginList().Select(info => info.pluginIdentifier));
+                Assert.Equal(new[] { "MouseConnector" }, ConnectorPluginKonfigurator.getInstance().getPluginIdentifierList());
+                Assert.Same(tracker(), TrackerPluginDLLInstancePool.getInstance("Wii4LEDsTracker"));
+                Assert.NotSame(ConnectorPluginDllLoader.create().loadDll("MouseConnector").connectorPlugin, ConnectorPluginDllLoader.create().loadDll("MouseConnector").connectorPlugin);
+                Assert.Equal(tracker().getTrackerInfo().name, LKMainAppTrackerCMDFassade.getInstance().getListOfTrackerPlugins()["Wii4LEDsTracker"].name);
+                Assert.Equal("Mouse", LKMainAppConnectorCMDFassade.getInstance().getConnectorInfoList()["MouseConnector"].name);
+            });
         }
 
         [Fact]
         public void SetConnectorPlugin_UnknownPlayerIsReported_ACommandlineRunsOnce()
         {
-            start(false, true);
-            raiseTrackerEvent("onDeviceConnected", "dev1");
-            StringWriter errors = new StringWriter();
-            TextWriter stderr = Console.Error;
-            Console.SetError(errors);
-            try
+            onUiThread(() =>
             {
-                MainAppJobTests.sendCommandline("Lichtknarre.exe --set connectorplugin 5 MouseConnector", 1);
-                Assert.Contains(CommandlineMessageDictonary.getInstance().cmdMessages["playerDoNotExist"], errors.ToString());
+                start(false, true);
+                raiseTrackerEvent("onDeviceConnected", "dev1");
+                StringWriter errors = new StringWriter();
+                TextWriter stderr = Console.Error;
+                Console.SetError(errors);
+                try
+                {
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 5 MouseConnector", 1);
+                    Assert.Contains("> this player does not exist. Known players: 2", errors.ToString());
 
-                MainAppJobTests.sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
-                ConnectorPlugin connector = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-                MainAppJobTests.sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
-                Assert.Same(connector, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
-            }
-            finally
-            {
-                Console.SetError(stderr);
-            }
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
+                    ConnectorPlugin connector = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
+                    Assert.Same(connector, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
+                }
+                finally
+                {
+                    Console.SetError(stderr);
+                }
+            });
         }
     }
 }

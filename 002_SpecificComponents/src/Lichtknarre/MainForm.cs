@@ -32,7 +32,7 @@ namespace Lichtknarre
         public MainForm()
         {
             Text = "Lichtknarre";
-            Size = new Size(1100, 750);
+            Size = new Size(1250, 760);
             trackerPluginList = trackerPluginKonfigurator.getTrackerPluginList();
 
             TabPage playersTab = new TabPage("Players");
@@ -44,7 +44,7 @@ namespace Lichtknarre
             playersPanel.WrapContents = false;
             playersPanel.AutoScroll = true;
             connectorSettingsPanel.Dock = DockStyle.Right;
-            connectorSettingsPanel.Width = 450;
+            connectorSettingsPanel.Width = 430;
             connectorSettingsPanel.AutoScroll = true;
             playersTab.Controls.Add(playersPanel);
             playersTab.Controls.Add(connectorSettingsPanel);
@@ -90,15 +90,17 @@ namespace Lichtknarre
             {
                 TrackerPlugin trackerPlugin = TrackerPluginDLLInstancePool.getInstance(info.pluginIdentifier);
                 string pluginIdentifier = info.pluginIdentifier;
-                GroupBox pluginBox = new GroupBox { Text = pluginIdentifier + " - " + trackerPlugin.getTrackerInfo().name, AutoSize = true, MinimumSize = new Size(600, 0) };
-                FlowLayoutPanel pluginPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, AutoSize = true };
+                trackerPluginsPanel.Controls.Add(new Label { Text = pluginIdentifier + " - " + trackerPlugin.getTrackerInfo().name, AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
                 CheckBox enabled = new CheckBox { Text = "enabled (applies at the next start)", AutoSize = true, Checked = info.enabled };
                 enabled.CheckedChanged += (sender, args) => trackerPluginKonfigurator.getTrackerPluginSettings().setEnabledStatus(pluginIdentifier, enabled.Checked);
-                pluginPanel.Controls.Add(enabled);
+                trackerPluginsPanel.Controls.Add(enabled);
+                // Initialized (enabled at the start) plugins only have their settings control.
                 UserControl settingsControl = trackerPlugin.getSettingsControl();
-                if (settingsControl != null) pluginPanel.Controls.Add(settingsControl);
-                pluginBox.Controls.Add(pluginPanel);
-                trackerPluginsPanel.Controls.Add(pluginBox);
+                if (settingsControl != null)
+                {
+                    settingsControl.AutoSize = true;
+                    trackerPluginsPanel.Controls.Add(settingsControl);
+                }
             }
             settingsTab.Controls.Add(trackerPluginsPanel);
             return settingsTab;
@@ -122,6 +124,14 @@ namespace Lichtknarre
                 int index = playerIndex;
                 FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, BorderStyle = BorderStyle.FixedSingle };
                 row.Controls.Add(new Label { Text = "Player " + (playerIndex + 1), AutoSize = true, Font = new Font(Font, FontStyle.Bold), Margin = new Padding(3, 8, 3, 3) });
+                // Only a device can be moved to another player.
+                Button up = new Button { Text = "Up", Width = 50, Enabled = player.deviceIsConnected && playerIndex > 0 };
+                up.Click += (sender, args) => playersManager.moveDeviceUpForPlayerIndex(index);
+                row.Controls.Add(up);
+                Button down = new Button { Text = "Down", Width = 50, Enabled = player.deviceIsConnected && playerIndex < PlayersManager.MAX_PLAYER_COUNT - 1 };
+                down.Click += (sender, args) => playersManager.moveDeviceDownForPlayerIndex(index);
+                row.Controls.Add(down);
+
 
                 if (player.deviceIsConnected)
                 {
@@ -146,14 +156,6 @@ namespace Lichtknarre
                 Button connectorSettings = new Button { Text = "Connector settings", AutoSize = true };
                 connectorSettings.Click += (sender, args) => showConnectorSettings(index);
                 row.Controls.Add(connectorSettings);
-
-                // Only a device can be moved to another player.
-                Button up = new Button { Text = "Up", Width = 50, Enabled = player.deviceIsConnected && playerIndex > 0 };
-                up.Click += (sender, args) => playersManager.moveDeviceUpForPlayerIndex(index);
-                row.Controls.Add(up);
-                Button down = new Button { Text = "Down", Width = 50, Enabled = player.deviceIsConnected && playerIndex < PlayersManager.MAX_PLAYER_COUNT - 1 };
-                down.Click += (sender, args) => playersManager.moveDeviceDownForPlayerIndex(index);
-                row.Controls.Add(down);
 
                 playersPanel.Controls.Add(row);
                 if (playerIndex == scrollToPlayerIndex) playersPanel.ScrollControlIntoView(row);

@@ -17,12 +17,14 @@ namespace Lichtknarre
             // The plugin folders and the ini files are given relative to the current directory, meant is the folder of the exe.
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-            // The UI thread for the delayed calls and the plugin callbacks, which start before the main window is shown.
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-
             bool isProcessAlreadyRunning = isLichtknarreAlreadyRunning();
+            if (!isProcessAlreadyRunning)
+            {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                // The UI thread for the delayed calls and the plugin callbacks, which start before the main window is shown.
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            }
             CommandlineManager.getInstance().processCommandline(isProcessAlreadyRunning, () =>
             {
                 // A second start has handed its command line to the running Lichtknarre and ends here.

@@ -1,5 +1,8 @@
+using ClassLibraryPlugin;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 
 namespace SpecificComponents
 {
@@ -14,7 +17,7 @@ namespace SpecificComponents
     }
 
     /**
-     * Knows the connector plugins: every DLL in the ConnectorPlugins folder is one, its file name is the plugin identifier.
+     * Knows the connector plugins: the DLLs in the ConnectorPlugins folder, the file name is the plugin identifier.
      */
     class ConnectorPluginKonfigurator
     {
@@ -48,6 +51,8 @@ namespace SpecificComponents
             List<string> pluginIdentifierList = new List<string>();
             foreach (string dllFile in Directory.GetFiles("ConnectorPlugins", "*.dll"))
             {
+                // A plugin is a DLL holding a ConnectorPlugin class, other DLLs may lie beside it.
+                if (!Assembly.LoadFrom(dllFile).GetExportedTypes().Any(type => typeof(ConnectorPlugin).IsAssignableFrom(type))) continue;
                 pluginIdentifierList.Add(Path.GetFileNameWithoutExtension(dllFile));
             }
             return pluginIdentifierList;

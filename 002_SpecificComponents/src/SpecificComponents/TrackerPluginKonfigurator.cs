@@ -1,5 +1,8 @@
+using ClassLibraryPlugin;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using TrackerPluginKonfiguratorClasses;
 
 namespace SpecificComponents
@@ -17,7 +20,7 @@ namespace SpecificComponents
     }
 
     /**
-     * Knows the tracker plugins: every DLL in the TrackerPlugins folder is one, its file name is the plugin identifier.
+     * Knows the tracker plugins: the DLLs in the TrackerPlugins folder, the file name is the plugin identifier.
      * Whether a plugin is enabled is kept by the TrackerPluginSettings.
      */
     class TrackerPluginKonfigurator
@@ -49,6 +52,8 @@ namespace SpecificComponents
             List<TrackerPluginKonfiguratorInfo> trackerPluginList = new List<TrackerPluginKonfiguratorInfo>();
             foreach (string dllFile in Directory.GetFiles("TrackerPlugins", "*.dll"))
             {
+                // Beside the plugins lie the DLLs only a plugin uses (CloneExtensions): a plugin is a DLL holding a TrackerPlugin class.
+                if (!Assembly.LoadFrom(dllFile).GetExportedTypes().Any(type => typeof(TrackerPlugin).IsAssignableFrom(type))) continue;
                 string pluginIdentifier = Path.GetFileNameWithoutExtension(dllFile);
                 trackerPluginList.Add(new TrackerPluginKonfiguratorInfo(pluginIdentifier, trackerPluginSettings.getTrackerPluginSetting(pluginIdentifier).enabled));
             }
