@@ -15,8 +15,16 @@ namespace Lichtknarre.Tests.MainApp
 {
     // The main app's tests change the current directory and WIIMOTE_STANDIN_DIR of the process and use the fixed IPC port.
     [CollectionDefinition("MainApp", DisableParallelization = true)]
-    public class MainAppCollection
+    public class MainAppCollection : ICollectionFixture<MainAppCollection.AppFolder>
     {
+        public class AppFolder : IDisposable
+        {
+            public void Dispose()
+            {
+                Directory.SetCurrentDirectory(Path.GetTempPath());
+                Directory.Delete(MainAppHost.appDir, true);
+            }
+        }
     }
 
     /**
