@@ -33,13 +33,11 @@ namespace Lichtknarre.Tests.MainApp
      */
     static class MainAppHost
     {
-        private static Control uiControl;
+        private static Form uiControl;
 
         /**
          * Runs a test on the one UI thread of these tests, as the program runs on its main thread; waitFor pumps it.
-         * Under Mono every WindowsFormsSynchronizationContext (so Delay and the plugins' callbacks) posts to one control,
-         * made by the first thread that made such a context, in a test run maybe another test's thread that no longer
-         * pumps: it is pointed at this thread, which keeps its message loop for the whole run.
+         * Its window is the program's open window, to which Delay hands the plugins' callbacks.
          */
         public static void onUiThread(Action test)
         {
@@ -48,9 +46,8 @@ namespace Lichtknarre.Tests.MainApp
                 ManualResetEventSlim ready = new ManualResetEventSlim();
                 Thread uiThread = new Thread(() =>
                 {
-                    uiControl = new Control();
-                    uiControl.CreateControl();
-                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, uiControl);
+                    uiControl = new Form { StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(-2000, -2000), ShowInTaskbar = false };
+                    uiControl.Show();
                     ready.Set();
                     Application.Run();
                 });

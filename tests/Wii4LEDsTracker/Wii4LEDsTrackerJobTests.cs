@@ -133,7 +133,7 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
         [Fact]
         public void CommandSetsDefaultOffsetsForAllKnownGunsOnlyWithFourValuesInRange()
         {
-            string documented = host.plugin.getTrackerInfo().commandList.Single();
+            string documented = host.plugin.getTrackerInfo().commandList.Single(command => command.Contains("defaultIrGameOffset"));
             Assert.Contains("--wii4LEDTracker set defaultIrGameOffset", documented);
             Assert.Contains("Maximal value:40 Minimal value:-40", documented);
             try
