@@ -37,7 +37,7 @@ namespace SpecificUI
         {
             table.ColumnCount = 2;
             table.AutoSize = true;
-            table.Dock = DockStyle.Fill;
+            table.Dock = DockStyle.Top;
             AutoSize = true;
             Controls.Add(table);
 
