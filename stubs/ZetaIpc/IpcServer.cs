@@ -39,7 +39,8 @@ namespace ZetaIpc.Runtime.Server
                         BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
                         BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
                         ReceivedRequestEventArgs args = new ReceivedRequestEventArgs(reader.ReadString());
-                        ReceivedRequest?.Invoke(this, args);
+                        try { ReceivedRequest?.Invoke(this, args); }
+                        catch (Exception) { args.Handled = false; }
                         writer.Write(args.Handled && args.Response != null ? args.Response : "");
                         writer.Flush();
                     }
