@@ -66,6 +66,15 @@ namespace Lichtknarre.Tests.MainApp
                 playersManager.moveDeviceUpForPlayerIndex(2);
                 Assert.Equal("dev1", deviceOf(1));
                 Assert.Null(deviceOf(2));
+
+                // a slot without a device takes the other one's device
+                Thread.Sleep(1000);
+                playersManager.moveDeviceUpForPlayerIndex(2);
+                Assert.Equal("dev1", deviceOf(2));
+                Thread.Sleep(1000);
+                playersManager.moveDeviceDownForPlayerIndex(1);
+                Assert.Equal("dev1", deviceOf(1));
+                Assert.Null(deviceOf(2));
             });
         }
 
@@ -90,19 +99,31 @@ namespace Lichtknarre.Tests.MainApp
             onUiThread(() =>
             {
                 start(false, true);
-                raiseTrackerEvent("onDeviceConnected", "dev1");
                 StringWriter errors = new StringWriter();
                 TextWriter stderr = Console.Error;
                 Console.SetError(errors);
                 try
                 {
-                    sendCommandline("Lichtknarre.exe --set connectorplugin 5 MouseConnector", 1);
-                    Assert.Contains("> this player does not exist. Known players: 2", errors.ToString());
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 1);
+                    Assert.Contains("> this player does not exist. Known players: 0", errors.ToString());
+                    raiseTrackerEvent("onDeviceConnected", "dev1");
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 0 MouseConnector", 2);
+                    Assert.Contains("> this player does not exist. Known players: 1", errors.ToString());
+                    errors.GetStringBuilder().Clear();
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 5 MouseConnector", 3);
+                    Assert.Contains("> this player does not exist. Known players: 1", errors.ToString());
 
-                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 4);
                     ConnectorPlugin connector = playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin;
-                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 2);
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 4);
                     Assert.Same(connector, playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin);
+
+                    // a known player that the start has not listed (remember devices off) gets its connector
+                    PlayerKonfigurator.getInstance().setPlayerRememberDevices(false);
+                    restart();
+                    playersManager.listKnownPlayers();
+                    sendCommandline("Lichtknarre.exe --set connectorplugin 1 MouseConnector", 5);
+                    Assert.True(playersManager.getConnectorPluginWrapperForPlayerIndex(0).connectorPlugin.isInitialized());
                 }
                 finally
                 {

@@ -132,12 +132,12 @@ namespace SpecificComponents
 
         private void switchToConnectorPlugin(int playerIndex, string pluginIdentifier)
         {
-            PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
-            if (playerKonfigurator.getKnwonPlayerCount() <= playerIndex && playerIndex > 0)
+            if (playerKonfigurator.getKnwonPlayerCount() <= playerIndex || playerIndex < 0)
             {
                 commandlineLogger.logError(commandlineMessageDictonary.cmdMessages["playerDoNotExist"] + playerKonfigurator.getKnwonPlayerCount().ToString());
                 return;
             }
+            PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
             playerSetting.selectedConnectorPlugin = pluginIdentifier;
             playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting, true);
             setConnectorPluginWrapperForPlayer(playerIndex, playerSetting.selectedConnectorPlugin);
@@ -169,7 +169,7 @@ namespace SpecificComponents
         public void setConnectorPluginWrapperForPlayer(int playerIndex, string connectorPluginIdentifier)
         {
 
-            string trackerPluginIdentifier = playersList[playerIndex].trackerPluginIdentifier;
+            string trackerPluginIdentifier = playersList.ContainsKey(playerIndex) ? playersList[playerIndex].trackerPluginIdentifier : null;
 
             // First destroy the old one.
             if (connectorPluginList.ContainsKey(playerIndex))
@@ -438,13 +438,20 @@ namespace SpecificComponents
 
                 }
 
-                this.playersList[playerIndex + 1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
+                if (actualUsedDeviceSettings == null)
+                {
+                    this.playersList[playerIndex + 1].diconnectDevice();
+                }
+                else
+                {
+                    this.playersList[playerIndex + 1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                playerInfoForDevice1.playerIndex = playerIndex+1;
+                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
+                    playerInfoForDevice1.playerIndex = playerIndex+1;
 
-                TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier);
-                TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier);
+                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
                 // Callbacks relay on deviceId, so we need to fake a new gamecontroller for this.
@@ -495,13 +502,20 @@ namespace SpecificComponents
                     TrackerPluginInstance.updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
-                this.playersList[playerIndex-1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
+                if (actualUsedDeviceSettings == null)
+                {
+                    this.playersList[playerIndex-1].diconnectDevice();
+                }
+                else
+                {
+                    this.playersList[playerIndex-1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                playerInfoForDevice1.playerIndex = playerIndex-1;
+                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
+                    playerInfoForDevice1.playerIndex = playerIndex-1;
 
-                TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier);
-                TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier);
+                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
                 // Callbacks relay on deviceId, so we need to fake a new gamecontroller for this.
