@@ -195,6 +195,11 @@ namespace Lichtknarre.Tests.MouseConnectorTests
             {
                 page.showPlayer(43);
                 Assert.True(settingOnPage<CheckBox>(page, "Invert Y").Checked);
+
+                // a display that is gone (Xvfb has one) shows the first one
+                KonfiguratorInstancePool.getInstance().getKonfiguratorFor(43).displayIndex = 1;
+                page.showPlayer(43);
+                Assert.Equal(0, settingOnPage<ComboBox>(page, "Display").SelectedIndex);
             }
             connector.onConnectorDeInit();
         }
@@ -249,6 +254,12 @@ namespace Lichtknarre.Tests.MouseConnectorTests
             konfigurator.setAdjustY(0);
             update(connector, 0, 100);
             Assert.Equal(new Point(Screen.AllScreens[0].Bounds.Left, Screen.AllScreens[0].Bounds.Bottom - 1), Cursor.Position);
+
+            // a display that is gone (Xvfb has one): the aim goes to the first one
+            konfigurator.displayIndex = 1;
+            update(connector, 25, 75);
+            Assert.Equal(expected(25, 75), Cursor.Position);
+            konfigurator.displayIndex = 0;
             connector.onConnectorDeInit();
         }
 

@@ -130,7 +130,8 @@ namespace SpecificUI
             playerUpDown.Value = playerIndex + 1;
             Konfigurator konfigurator = getKonfigurator();
             keySchemaComboBox.SelectedIndex = (int)konfigurator.keySchema;
-            displayComboBox.SelectedIndex = konfigurator.displayIndex;
+            //a display that is gone (unplugged) shows the first one, as the Konfigurator loads it
+            displayComboBox.SelectedIndex = konfigurator.displayIndex < displayComboBox.Items.Count ? konfigurator.displayIndex : 0;
             invertPositionXCheckBox.Checked = konfigurator.invertPositionX;
             invertPositionYCheckBox.Checked = konfigurator.invertPositionY;
             setValue(adjustXUpDown, (decimal)konfigurator.getAdjustX());
