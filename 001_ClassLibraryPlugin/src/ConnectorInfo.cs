@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ClassLibraryPlugin
 {
@@ -29,9 +30,9 @@ namespace ClassLibraryPlugin
             return (name == other.name)
                 && (tutorialUrl == other.tutorialUrl)
                 && (version == other.version)
-                && (iniFileList == other.iniFileList)
+                && iniFileList.SequenceEqual(other.iniFileList)
                 && possibleRumbleChannels.Equals(other.possibleRumbleChannels)
-                && (commandList == other.commandList);
+                && commandList.SequenceEqual(other.commandList);
         }
 
         public ConnectorInfo CreateDeepCopy()

@@ -29,7 +29,7 @@ namespace ClassLibraryPlugin
                 var thisItem = this.ElementAt(i);
                 string entryKey1 = thisItem.Key;
                 var thisItemValue = thisItem.Value;
-                var otherItem = other.ElementAt(i);
+                var otherItem = other.FirstOrDefault(item => item.Key == entryKey1);
                 string entryKey2 = otherItem.Key;
                 var otherItemValue = otherItem.Value;
                 if ((entryKey1 != entryKey2)

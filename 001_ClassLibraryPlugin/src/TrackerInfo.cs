@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ClassLibraryPlugin
 {
@@ -43,10 +44,10 @@ namespace ClassLibraryPlugin
                 && other.deviceName == deviceName
                 && other.description == description
                 && other.tutorialUrl == tutorialUrl
-                && other.incompatibleIdentifiers == incompatibleIdentifiers
-                && other.iniFileList == iniFileList
+                && other.incompatibleIdentifiers.SequenceEqual(incompatibleIdentifiers)
+                && other.iniFileList.SequenceEqual(iniFileList)
                 && other.possibleGyros.Equals(possibleGyros)
-                && other.commandList == commandList;
+                && other.commandList.SequenceEqual(commandList);
         }
 
         public TrackerInfo CreateDeepCopy()
