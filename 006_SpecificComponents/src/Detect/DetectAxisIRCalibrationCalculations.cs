@@ -29,7 +29,9 @@ namespace SpecificComponents.Detect
         {
             for (int i = 1; i <= irLEDcalibrationData.Count; i++)
             {
-                irLEDcalibrationData[i].irSensor.OrderBy(item => item.X);
+                IRLEDCalibrationData calData = irLEDcalibrationData[i];
+                calData.irSensor = calData.irSensor.OrderBy(item => item.X).ToList();
+                irLEDcalibrationData[i] = calData;
             }
         }
 

@@ -580,23 +580,23 @@ namespace SpecificComponents.Detect
 
                         }
 
+                        if (sameAmountPointCount > 0 && sameAmountPointCount_sameLEDPointUnavaible > 0)
+                        {
+
+
+                            for (int holeIndex = foundLocation + 1; holeIndex <= foundLocation + sameAmountPointCount_sameLEDPointUnavaible; holeIndex++)
+                            {
+                                lessBrightLEDinterpolation[holeIndex] = lessBrightLEDinterpolation[foundLocation];
+
+                            }
+
+                        }
                     }
                 }
 
 
 
 
-                if (sameAmountPointCount > 0 && sameAmountPointCount_sameLEDPointUnavaible > 0)
-                {
-
-
-                    for (int i = foundLocation + 1; i < foundLocation + sameAmountPointCount_sameLEDPointUnavaible; i++)
-                    {
-                        lessBrightLEDinterpolation[i] = lessBrightLEDinterpolation[foundLocation];
-
-                    }
-
-                }
 
 
                 if (commonKonfigurator.getLessBrightLEDModeBufferLength() > lessBrightLEDinterpolation.Count)

@@ -35,7 +35,7 @@ namespace GenericComponents
             }
             else if(inverted2)
             {
-                invertedAngle = 360 - angle2 + angle1;
+                invertedAngle = -(360 - angle2 + angle1);
             }
 
             if(invertedAngle != null && Math.Abs((float)invertedAngle) < Math.Abs(originalAngle))
@@ -58,10 +58,10 @@ namespace GenericComponents
             double sinTheta = Math.Sin(angleInRadians);
             return new PointF
             {
-                X = (int)
+                X = (float)
                     (cosTheta * (pointToRotate.X - centerPoint.X) -
                     sinTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.X),
-                Y = (int)
+                Y = (float)
                     (sinTheta * (pointToRotate.X - centerPoint.X) +
                     cosTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.Y)
             };
