@@ -51,10 +51,11 @@ namespace SpecificComponents
             updateIR();
         }
         /// <summary>
-        /// This routine is called when a device is disconnected. It sets all WiimoteDevice LEDs.
+        /// This routine is called when a device is disconnected. It sets all WiimoteDevice LEDs and stops following configuration changes.
         /// </summary>
         public void disconnect()
         {
+            commonKonfigurator.onConfigurationChanged -= CommonKonfigurator_onConfigurationChanged;
             wm.SetLEDs(15);
         }
         //deconstructor

@@ -138,7 +138,9 @@ namespace SpecificComponents.Detect
         {
             lock(this.detectAixsIRPreview.previewImage)
             {
-                Image triggerImg = new Bitmap(this.detectAixsIRPreview.previewImage.Clone() as Image);
+                Image previewClone = this.detectAixsIRPreview.previewImage.Clone() as Image;
+                Image triggerImg = new Bitmap(previewClone);
+                previewClone.Dispose();
 
                 if(triggerBufferImageList.Count > 10)
                 {
