@@ -1,4 +1,5 @@
 using ClassLibraryPlugin;
+using GenericComponents;
 using SpecificComponents;
 using WiimoteLib;
 using Xunit;
@@ -60,6 +61,58 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
             aim(detection, pressed);
             Assert.True(ended);
             Assert.False(detection.takeCalibrationSnapshot);
+        }
+
+        [Fact]
+        public void AngleDifferenceIsTheSignedShortestTurnAlsoAcrossZero()
+        {
+            Assert.Equal(-20f, MathHelper.getAngleDifference(30, 10));
+            Assert.Equal(-20f, MathHelper.getAngleDifference(10, 350));
+            Assert.Equal(20f, MathHelper.getAngleDifference(350, 10));
+        }
+
+        [Fact]
+        public void NormalizeFilterCentresTheSideLedsAndLessBrightModeFillsAFrameWithAnLedLess()
+        {
+            var konfigurator = CommonKonfigurator.getInstance();
+            try
+            {
+                konfigurator.setEnableNormalizeFilter(true);
+                var detection = new Detection("rule3", null);
+                detection.onWiiMoteIrGraphicUpdate += (graphic, deviceId) => { };
+                // the left LED seen 30 further out than the right one: unfiltered 53.5
+                var skewed = pattern();
+                skewed.IRState.IRSensors[0].RawPosition.X -= 30;
+                var filtered = aim(detection, skewed);
+                Assert.True(near(filtered.percentX, 50), filtered.percentX + "/" + filtered.percentY);
+
+                konfigurator.setEnableNormalizeFilter(false);
+                konfigurator.setLessBrightLEDModeEnabled(true);
+                detection = new Detection("rule4", null);
+                detection.onWiiMoteIrGraphicUpdate += (graphic, deviceId) => { };
+                // buffer of 3: each aim is that of the frame two before; the frame with an LED less (aimed at 25) gets the one before it
+                aim(detection, pattern());
+                aim(detection, pattern(dx: 100, missing: 2));
+                aim(detection, pattern());
+                var filled = aim(detection, pattern());
+                Assert.True(near(filled.percentX, 50), filled.percentX + "/" + filled.percentY);
+            }
+            finally
+            {
+                konfigurator.setEnableNormalizeFilter(false);
+                konfigurator.setLessBrightLEDModeEnabled(false);
+            }
+        }
+
+        [Fact]
+        public void KalmanFilterWithoutRefreshGivesTheFilteredValueAndItsNoiseEstimateKeepsTheLiveState()
+        {
+            Assert.Equal(new KalmanFilter().filter(10, true), new KalmanFilter().filter(10, false));
+            var kalman = new KalmanFilter();
+            kalman.filter(10, true);
+            float next = kalman.filter(20, false);
+            kalman.EstimateNoise(new[] { 9f, 11f, 10f });
+            Assert.Equal(next, kalman.filter(20, false));
         }
     }
 }

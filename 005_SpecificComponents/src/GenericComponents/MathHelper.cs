@@ -20,7 +20,7 @@ namespace GenericComponents
             if (angleAInHigherRange)
                 higherRangeDiff = 360 - angle1 + angle2;
             else if (angleBInHigherRange)
-                higherRangeDiff = 360 - angle2 + angle1;
+                higherRangeDiff = -(360 - angle2 + angle1);
 
             if (higherRangeDiff != null && Math.Abs((float)higherRangeDiff) < Math.Abs(normalDiff))
                 return (float)higherRangeDiff;
@@ -42,11 +42,11 @@ namespace GenericComponents
             return new PointF
             {
                 X =
-                    (int)
+                    (float)
                     (cosTheta * (pointToRotate.X - centerPoint.X) -
                     sinTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.X),
                 Y =
-                    (int)
+                    (float)
                     (sinTheta * (pointToRotate.X - centerPoint.X) +
                     cosTheta * (pointToRotate.Y - centerPoint.Y) + centerPoint.Y)
             };

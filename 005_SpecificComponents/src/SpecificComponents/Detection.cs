@@ -388,14 +388,14 @@ namespace SpecificComponents
                 midRangeNoLedDetectedCounter = 0;
               }
             }
-          }
-        }
-        if (ledDetectedWithLessBrighttLEDCounter > 0 && midRangeNoLedDetectedCounter > 0)
-        {
-          //interpolate holes found
-          for (var inIndex = lastFoundLedIndex + 1; inIndex < lastFoundLedIndex + midRangeNoLedDetectedCounter; inIndex++)
-          {
-            lessBrightLEDinterpolation[inIndex] = lessBrightLEDinterpolation[lastFoundLedIndex];
+            if (ledDetectedWithLessBrighttLEDCounter > 0 && midRangeNoLedDetectedCounter > 0)
+            {
+              //interpolate holes found
+              for (var inIndex = lastFoundLedIndex + 1; inIndex <= lastFoundLedIndex + midRangeNoLedDetectedCounter; inIndex++)
+              {
+                lessBrightLEDinterpolation[inIndex] = lessBrightLEDinterpolation[lastFoundLedIndex];
+              }
+            }
           }
         }
         //make tracking depentant from buffer size without interpolation
@@ -798,7 +798,9 @@ namespace SpecificComponents
         return;
       lock (this.irImage)
       {
-        var imageCopy = new Bitmap(this.irImage.Clone() as Image);
+        var imageClone = this.irImage.Clone() as Image;
+        var imageCopy = new Bitmap(imageClone);
+        imageClone.Dispose();
         if (triggerBufferImageList.Count > 10)
         {
           triggerBufferImageList.RemoveAt(0);
@@ -1199,14 +1201,14 @@ namespace SpecificComponents
         if (horizontalVarianceLP1 >= horizontalVarianceLP2)
         {
           var difference = (horizontalVarianceLP1 - horizontalVarianceLP2) / 2;
-          messurePoints[0].nomalizedPoint.X -= difference;
+          messurePoints[0].nomalizedPoint.X += difference;
           messurePoints[2].nomalizedPoint.X += difference;
         }
         else
         {
           var difference = (horizontalVarianceLP2 - horizontalVarianceLP1) / 2;
           messurePoints[0].nomalizedPoint.X -= difference;
-          messurePoints[2].nomalizedPoint.X += difference;
+          messurePoints[2].nomalizedPoint.X -= difference;
         }
         //LeftRightDirectionOnYAxisNormalization
         var varianceLP1 = messurePoints[0].nomalizedPoint.Y - messurePoints[2].nomalizedPoint.Y;
@@ -1265,7 +1267,7 @@ namespace SpecificComponents
       {
         y1 = messurePoints[1].nomalizedPoint.Y;
       }
-      else if (messurePoints[2].found)
+      else if (messurePoints[2].found && messurePoints[3].found)
       {
         y1 = (float)(messurePoints[2].nomalizedPoint.Y + (((float)messurePoints[2].nomalizedPoint.Y - (float)messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Right)) * (float)this.ratioY20Right);
         messurePoints[1].foundNormalizedInterpolationY = true;
@@ -1533,7 +1535,7 @@ namespace SpecificComponents
       {
         angleCorrectionTimestampToLeft = null;
         //give it a tiny extra time for controll detection
-        float minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = their - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToRight)
         {
           maxAngleChangeCalib360 = 10000;
@@ -1544,7 +1546,7 @@ namespace SpecificComponents
       {
         angleCorrectionTimestampToRight = null;
         //give it a tiny extra time for controll detection
-        float minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = their - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToLeft)
         {
           maxAngleChangeCalib360 = 10000;

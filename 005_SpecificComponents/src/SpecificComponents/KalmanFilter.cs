@@ -25,7 +25,7 @@ namespace SpecificComponents
                 this.p = filteredP;
             }
 
-            return this.x;
+            return filteredValue;
 
         }
 
@@ -42,13 +42,15 @@ namespace SpecificComponents
 
             // Berechnung der Abweichung vom gefilterten Wert für r
             float prewR = 0.0f;
+            float liveX = this.x;
+            float liveP = this.p;
             for (int i = 0; i < angles.Length; i++)
             {
                 float error = angles[i] - this.filter(angles[i], false);
                 prewR += error * error;
                 //rset the filter
-                this.x = 0.0f;
-                this.p = 1.0f;
+                this.x = liveX;
+                this.p = liveP;
             }
             prewR /= (angles.Length);
 
