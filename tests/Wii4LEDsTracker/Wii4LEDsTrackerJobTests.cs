@@ -1,9 +1,12 @@
 using ClassLibraryPlugin;
+using Newtonsoft.Json;
 using SpecificComponents;
 using SpecificUI;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using WiimoteLib;
 using Xunit;
@@ -149,6 +152,20 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
                     Assert.Contains("wii4LEDTracker set defaultIrGameOffset {Left Offset}", messages[1]);
                     Assert.Equal("40", iniValue("defaultRatioBottomOffset"));
                 }
+
+                // no remote connected
+                var commandline = typeof(global::Wii4LEDsTracker.Wii4LEDsTracker).GetField("commandline", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.plugin);
+                var devices = typeof(Commandline).GetField("deviceDictonary", BindingFlags.NonPublic | BindingFlags.Instance);
+                devices.SetValue(commandline, new DeviceDictonaryManager());
+                try
+                {
+                    Assert.Contains("no Wii Remote is connected", runCommand("wii4LEDTracker set defaultIrGameOffset 1 2 3 4")[0]);
+                }
+                finally
+                {
+                    devices.SetValue(commandline, DeviceDictonaryManager.getInstance());
+                }
+                Assert.Equal("40", iniValue("defaultRatioBottomOffset"));
             }
             finally
             {
@@ -196,6 +213,31 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
         }
 
         [Fact]
+        public void PlaybackKeepsTheRecordedTimingOfEventsMoreFrequentThanItsTimer()
+        {
+            // 100 events 2 ms apart
+            var record = new SpecificComponents.Record();
+            for (int i = 0; i < 100; i++)
+                record.recEvents[i] = new RecEvent(pattern(), i * 2 * Stopwatch.Frequency / 1000, "P1");
+            File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "\\recordP1.txt", JsonConvert.SerializeObject(record));
+            var recorder = new Recorder("P1", null);
+            int played = 0;
+            recorder.onPlaybackEvent((deviceId, e) => System.Threading.Interlocked.Increment(ref played));
+            try
+            {
+                var watch = Stopwatch.StartNew();
+                recorder.startPlaybackInLoop();
+                waitFor(() => !recorder.doPlaying, "playback ended");
+                Assert.InRange(watch.ElapsedMilliseconds, 190, 900);
+                waitFor(() => played == 100, "all events played");
+            }
+            finally
+            {
+                File.Delete(AppDomain.CurrentDomain.BaseDirectory + "\\recordP1.txt");
+            }
+        }
+
+        [Fact]
         public void SettingChangedOnTheSettingsPageReachesIniAndRemoteReportSettings()
         {
             try
@@ -216,6 +258,19 @@ namespace Lichtknarre.Tests.Wii4LEDsTrackerTests
             File.Delete(Path.Combine(host.folder, "remotes", "G5.json"));
             waitFor(() => host.disconnected.Contains("G5"), "G5 disconnected");
             Assert.False(DeviceDictonaryManager.getInstance().ContainsKey("G5"));
+
+            // the dropped device no longer takes the settings
+            try
+            {
+                host.ui(() => find<ComboBox>(host.plugin.getSettingsControl()).SelectedItem = IRSensitivity.WiiLevel2);
+                waitFor(() => TrackerHost.serials.Take(4).All(serial => host.remoteOut(serial).Contains("WiiLevel2")), "report settings of the remotes");
+                System.Threading.Thread.Sleep(200);
+                Assert.DoesNotContain("WiiLevel2", host.remoteOut("G5"));
+            }
+            finally
+            {
+                host.ui(() => find<ComboBox>(host.plugin.getSettingsControl()).SelectedItem = IRSensitivity.Maximum);
+            }
         }
     }
 }

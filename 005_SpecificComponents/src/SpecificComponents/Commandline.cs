@@ -57,7 +57,7 @@ namespace SpecificComponents
                 {
                     if (parameter.ToLower().Contains("wii4LEDTracker set defaultIrGameOffset".ToLower()))
                     {
-                        string[] commandParameters = parameter.ToLower().Remove(0, "wii2LEDTracker set defaultIrGameOffset".ToLower().Count()).Trim().Split(' ');
+                        string[] commandParameters = parameter.ToLower().Remove(0, parameter.ToLower().IndexOf("wii4LEDTracker set defaultIrGameOffset".ToLower()) + "wii4LEDTracker set defaultIrGameOffset".ToLower().Count()).Trim().Split(' ');
 
                         bool enoughParameters = commandParameters.Length == 4;
                         float parameterLeftOffset = enoughParameters ? FloatStringConverter.StringToFloatWithStandartFormat(commandParameters[0].Trim()) : 0f;
@@ -74,6 +74,10 @@ namespace SpecificComponents
                         {
                             commandlineLogger.logError(commandlineMessageDictonary.cmdMessages["defaultIRGameOffsetOutOfRangeOrNotEnoughParam"]);
                             commandlineLogger.logInfo(commandlineMessageDictonary.cmdExplainations["setDefaultIROffset"]);
+                        }
+                        else if (deviceDictonary.Count == 0)
+                        {
+                            commandlineLogger.logError("\n    > no Wii Remote is connected. ");
                         }
                         else
                         {

@@ -52,6 +52,7 @@ namespace SpecificComponents
 
         public void disconnect()
         {
+            this.commonKonfigurator.onConfigurationChanged -= this.CommonKonfigurator_onConfigurationChanged;
             wm.SetLEDs(15);
         }
 

@@ -72,19 +72,20 @@ namespace SpecificComponents
 
             timer.Elapsed += (context, eventArg) =>
             {
-                timerElapsedTime += eventArg.Delay * 1.6e8;
+                timerElapsedTime += eventArg.Delay * Stopwatch.Frequency / 1000;
 
                 if (loadedRecord.recEvents.Count > index)
                 {
                     var item = loadedRecord.recEvents.ElementAt(index).Value;
 
-                    if (item.timestamp < timerElapsedTime)
+                    while (item != null && item.timestamp < timerElapsedTime)
                     {
                         if (onPlaybackEventList != null)
                         {
                             onPlaybackEventList.BeginInvoke(this, item, null, null);
                         }
                         index++;
+                        item = loadedRecord.recEvents.Count > index ? loadedRecord.recEvents.ElementAt(index).Value : null;
                     }
                 }
                 else

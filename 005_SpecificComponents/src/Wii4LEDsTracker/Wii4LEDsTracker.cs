@@ -86,8 +86,14 @@ namespace Wii4LEDsTracker
 
             foreach (var wm in mWC)
             {
-                wm.Connect();
-                wm.Disconnect();
+                try
+                {
+                    wm.Connect();
+                    wm.Disconnect();
+                }
+                catch (Exception ex)
+                {
+                }
             }
         }
 
@@ -312,9 +318,9 @@ namespace Wii4LEDsTracker
                 initWiiRemoteWaitBefore();
             }
 
-            try
+            foreach (var wm in mWC)
             {
-                foreach (var wm in mWC)
+                try
                 {
 
 
@@ -332,7 +338,14 @@ namespace Wii4LEDsTracker
                     }
 
                     if (nouse != "")
+                    {
+                        deviceList[nouse].wm.WiimoteChanged -= wm_WiimoteChanged;
+                        deviceList[nouse].wm.WiimoteDisconnect -= wm_WiimoteDisconnect;
                         deviceList[nouse].wm = wm;
+                        wm.WiimoteChanged += wm_WiimoteChanged;
+                        wm.WiimoteDisconnect += wm_WiimoteDisconnect;
+                        deviceList[nouse].updateIR();
+                    }
                     else
                     {
                         var dev = Device.create(wm, wm.serialNumber);
@@ -355,17 +368,15 @@ namespace Wii4LEDsTracker
                             DeviceListItemControl_onTriggerJumpToTab;
                         onDeviceConnected(wm.serialNumber, getTrackerInfo());
                     }
-
-
-
-                    Delay.executeAfter(200, () =>
-                    {
-                            deviceList.devicesOnPause = false;
-                    });
                 }
-            }
-            catch (Exception ex)
-            {
+                catch (Exception ex)
+                {
+                }
+
+                Delay.executeAfter(200, () =>
+                {
+                        deviceList.devicesOnPause = false;
+                });
             }
         }
 
@@ -383,6 +394,7 @@ namespace Wii4LEDsTracker
             deviceList[deviceId].wm.WiimoteDisconnect -= wm_WiimoteDisconnect;
             deviceList[deviceId].deviceListItemControl.onTriggerJumpToTab -=
                             DeviceListItemControl_onTriggerJumpToTab;
+            deviceList[deviceId].disconnect();
             onDeviceDisconnected(((Wiimote)sender).serialNumber, getTrackerInfo());
             deviceList.Remove(((Wiimote)sender).serialNumber);
         }
