@@ -60,7 +60,7 @@ namespace SharedGenericComponents
             Stopwatch stopwatch = Stopwatch.StartNew();
             double lastTick = 0;
             double nextTick = interval;
-            while (isRunning)
+            while (isRunning && thread == Thread.CurrentThread)
             {
                 double now = stopwatch.Elapsed.TotalMilliseconds;
                 if (now < nextTick)
