@@ -29,7 +29,8 @@ namespace SpecificComponents
         public Dictionary<string, string> cmdMessages = new Dictionary<string, string>()
         {
             { "defaultIRGameOffsetOutOfRangeOrNotEnoughParam", "\n    > offsets out of range or you missed a parameter. " },
-            { "playerDoNotExist", "\n    > this player does not exist. Known players: " }
+            { "playerDoNotExist", "\n    > this player does not exist. Known players: " },
+            { "noDeviceConnected", "\n    > no Wii Remote is connected. " }
         };
         /// <summary>
         /// Function ist returning the CommandlineMessageDictonary instance

@@ -77,7 +77,7 @@ namespace SpecificComponents
                         }
                         else if (deviceDictonary.Count == 0)
                         {
-                            commandlineLogger.logError("\n    > no Wii Remote is connected. ");
+                            commandlineLogger.logError(commandlineMessageDictonary.cmdMessages["noDeviceConnected"]);
                         }
                         else
                         {
