@@ -42,7 +42,9 @@ namespace Lichtknarre.Tests.SharedGenericComponentsTests
                 lastDebouncer.executeLast(() => { lastValue = value; Interlocked.Increment(ref lastCalls); });
             }
             Assert.Equal(0, lastCalls);
-            Thread.Sleep(1000);
+            // The timer runs on the thread pool, which other tests may keep busy for a while.
+            SpinWait.SpinUntil(() => Volatile.Read(ref lastCalls) > 0, 10000);
+            Thread.Sleep(400);
             Assert.Equal(1, lastCalls);
             Assert.Equal(3, lastValue);
 
