@@ -227,8 +227,7 @@ namespace SpecificComponents
         {
             this.playerIndex = playerIndex;
 
-            var BaseDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            settings = new IniFile(BaseDirectory + "ConnectorPlugins\\mouseConnector.ini");
+            settings = new IniFile(AppDomain.CurrentDomain.BaseDirectory + "ConnectorPlugins\\mouseConnector.ini");
 
             //common settings
             if (!settings.KeyExists("usePresentationMode" + playerIndex.ToString(), "commonSettings"))
