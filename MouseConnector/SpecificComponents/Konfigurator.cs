@@ -303,10 +303,10 @@ namespace SpecificComponents
             {
                 settings.Write("keySchema" + playerIndex.ToString(), KeySchemaEnum.normal.ToString(), "commonSettings");
             }
-            var keySchemaMemory = settings.Read("keySchema" + playerIndex.ToString(), "commonSettings");
-            if (Enum.IsDefined(typeof(KeySchemaEnum), keySchemaMemory))
+            var keySchemaText = settings.Read("keySchema" + playerIndex.ToString(), "commonSettings");
+            if (Enum.IsDefined(typeof(KeySchemaEnum), keySchemaText))
             {
-                this.keySchema = (KeySchemaEnum)Enum.Parse(typeof(KeySchemaEnum), keySchemaMemory);
+                this.keySchema = (KeySchemaEnum)Enum.Parse(typeof(KeySchemaEnum), keySchemaText);
             }
             else
             {
