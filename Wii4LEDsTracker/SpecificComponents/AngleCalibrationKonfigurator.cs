@@ -236,9 +236,9 @@ namespace SpecificComponents
             settings.Write("p_" + deviceId + "aspectRatioY", aspectRatioY.floatToStringWithStandartFormat(), category);
         }
 
-        public void setDefaultAspectRatioY(float aspectRatioX)
+        public void setDefaultAspectRatioY(float aspectRatioY)
         {
-            settings.Write("defaultAspectRatioY", aspectRatioX.floatToStringWithStandartFormat(), category);
+            settings.Write("defaultAspectRatioY", aspectRatioY.floatToStringWithStandartFormat(), category);
         }
 
         public void updateAspectRatioYBasedOnDefault()
