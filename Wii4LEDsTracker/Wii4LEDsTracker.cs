@@ -327,24 +327,24 @@ namespace Wii4LEDsTracker
                     wm.Connect();
 
 
-                    string nouse = "";
+                    string knownDeviceId = "";
 
-                    foreach (KeyValuePair<string, Device> dev_tmp in deviceList)
+                    foreach (KeyValuePair<string, Device> knownDevice in deviceList)
                     {
-                        if (dev_tmp.Key == wm.serialNumber)
+                        if (knownDevice.Key == wm.serialNumber)
                         {
-                            nouse = dev_tmp.Key;
+                            knownDeviceId = knownDevice.Key;
                         }
                     }
 
-                    if (nouse != "")
+                    if (knownDeviceId != "")
                     {
-                        deviceList[nouse].wm.WiimoteChanged -= wm_WiimoteChanged;
-                        deviceList[nouse].wm.WiimoteDisconnect -= wm_WiimoteDisconnect;
-                        deviceList[nouse].wm = wm;
+                        deviceList[knownDeviceId].wm.WiimoteChanged -= wm_WiimoteChanged;
+                        deviceList[knownDeviceId].wm.WiimoteDisconnect -= wm_WiimoteDisconnect;
+                        deviceList[knownDeviceId].wm = wm;
                         wm.WiimoteChanged += wm_WiimoteChanged;
                         wm.WiimoteDisconnect += wm_WiimoteDisconnect;
-                        deviceList[nouse].updateIR();
+                        deviceList[knownDeviceId].updateIR();
                     }
                     else
                     {
