@@ -48,7 +48,7 @@ namespace SpecificComponents
                 settings.Write("enableLensScaleFactor", "false", category);
             enableLensScaleFactor = settings.Read("enableLensScaleFactor", category).Trim().ToLower() == "true";
             if (!settings.KeyExists("defaultLensScaleFactor", category))
-                settings.Write("defaultLensScaleFactor", FloatStringConverter.floatToStringWithStandartFormat((float)2.16), category);
+                settings.Write("defaultLensScaleFactor", FloatStringConverter.floatToStringWithStandartFormat(DetectionDefaultConst.defaultLensFactor), category);
             if (settings.KeyExists("defaultLensScaleFactor", category))
                 defaultLensScaleFactor = FloatStringConverter.StringToFloatWithStandartFormat(settings.Read("defaultLensScaleFactor", category));
 
