@@ -265,8 +265,7 @@ namespace Wii4LEDsTracker
 
         public Image getDeviceLogo(string deviceId)
         {
-            Type thisType = typeof(Wii4LEDsTracker);
-            return new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(thisType.Namespace + ".Resources.deviceLogo.png"));
+            return new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(typeof(Wii4LEDsTracker).Namespace + ".Resources.deviceLogo.png"));
         }
 
 
