@@ -32,8 +32,7 @@ namespace SpecificComponents.Detect
             deviceButtons.Add(new DeviceButton(10, "right > wiimote", args.WiimoteState.ButtonState.Right));
             deviceButtons.Add(new DeviceButton(11, "C > nunchuck", args.WiimoteState.NunchukState.C));
             deviceButtons.Add(new DeviceButton(12, "Z > nunchuck", args.WiimoteState.NunchukState.Z));
-            DeviceButtonList value = deviceButtons;
-            deviceInfo.buttonStates = value;
+            deviceInfo.buttonStates = deviceButtons;
         }
     }
 }
