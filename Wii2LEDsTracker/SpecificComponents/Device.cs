@@ -77,8 +77,7 @@ namespace SpecificComponents
         /// </summary>
         public void updateIR()
         {
-            IRSensitivity irInsensitivity = commonKonfigurator.getIRIntensitivity();
-            wm.SetReportType(InputReport.IRAccel, irInsensitivity, true);
+            wm.SetReportType(InputReport.IRAccel, commonKonfigurator.getIRIntensitivity(), true);
         }
         //This function is used to init events.
         private void initEvents()
