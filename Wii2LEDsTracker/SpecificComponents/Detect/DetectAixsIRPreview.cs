@@ -72,10 +72,10 @@ namespace SpecificComponents.Detect
             this.actualQuality = quality;
 
             // quality 1, 2, 4
-            float a = (float)(quality);
+            float qualityFactor = quality;
 
-            this.IrGraphicActualWidth = IrGraphicDefaultWidth / (float)(a);
-            this.IrGraphicActualHeight = IrGraphicDefaultHeight / (float)(a);
+            this.IrGraphicActualWidth = IrGraphicDefaultWidth / qualityFactor;
+            this.IrGraphicActualHeight = IrGraphicDefaultHeight / qualityFactor;
 
             this.previewImage = new Bitmap(
                 (int)(IrGraphicActualWidth),
