@@ -111,9 +111,9 @@ namespace SpecificComponents.Detect
             {
                 throw new Exception("File not exists");
             }
-            Stream imageStreamSourceOk = new FileStream(fileStrOk, FileMode.Open, FileAccess.Read, FileShare.Read);
-            GifBitmapDecoder decoderOk = new GifBitmapDecoder(imageStreamSourceOk, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            foreach (BitmapFrame bmpSrc in decoderOk.Frames)
+            Stream imageStreamSource = new FileStream(fileStrOk, FileMode.Open, FileAccess.Read, FileShare.Read);
+            GifBitmapDecoder decoder = new GifBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            foreach (BitmapFrame bmpSrc in decoder.Frames)
             {
                 lock(bmpSrc)
                     okAnimationBitmaps.Add(
@@ -122,7 +122,7 @@ namespace SpecificComponents.Detect
                         )
                     );
             }
-            imageStreamSourceOk.Close();
+            imageStreamSource.Close();
 
             string fileStrBad1 = new FileInfo(
                 "TrackerPlugins/Wii2LEDsTracker/bad1.gif"
@@ -131,9 +131,9 @@ namespace SpecificComponents.Detect
             {
                 throw new Exception("File not exists");
             }
-            imageStreamSourceOk = new FileStream(fileStrBad1, FileMode.Open, FileAccess.Read, FileShare.Read);
-            decoderOk = new GifBitmapDecoder(imageStreamSourceOk, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            foreach (BitmapFrame bmpSrc in decoderOk.Frames)
+            imageStreamSource = new FileStream(fileStrBad1, FileMode.Open, FileAccess.Read, FileShare.Read);
+            decoder = new GifBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            foreach (BitmapFrame bmpSrc in decoder.Frames)
             {
                 lock(bmpSrc)
                     BadAnimation1Bitmaps.Add(
@@ -142,7 +142,7 @@ namespace SpecificComponents.Detect
                         )
                     );
             }
-            imageStreamSourceOk.Close();
+            imageStreamSource.Close();
 
             string fileStrBad2 = new FileInfo(
                 "TrackerPlugins/Wii2LEDsTracker/bad2.gif"
@@ -151,9 +151,9 @@ namespace SpecificComponents.Detect
             {
                 throw new Exception("File not exists");
             }
-            imageStreamSourceOk = new FileStream(fileStrBad2, FileMode.Open, FileAccess.Read, FileShare.Read);
-            decoderOk = new GifBitmapDecoder(imageStreamSourceOk, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            foreach (BitmapFrame bmpSrc in decoderOk.Frames)
+            imageStreamSource = new FileStream(fileStrBad2, FileMode.Open, FileAccess.Read, FileShare.Read);
+            decoder = new GifBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            foreach (BitmapFrame bmpSrc in decoder.Frames)
             {
                 lock(bmpSrc)
                     BadAnimation2Bitmaps.Add(
@@ -162,7 +162,7 @@ namespace SpecificComponents.Detect
                         )
                     );
             }
-            imageStreamSourceOk.Close();
+            imageStreamSource.Close();
 
             string fileStrBadWatchAim = new FileInfo(
                 "TrackerPlugins/Wii2LEDsTracker/watchAim.gif"
@@ -171,9 +171,9 @@ namespace SpecificComponents.Detect
             {
                 throw new Exception("File not exists");
             }
-            imageStreamSourceOk = new FileStream(fileStrBadWatchAim, FileMode.Open, FileAccess.Read, FileShare.Read);
-            decoderOk = new GifBitmapDecoder(imageStreamSourceOk, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-            foreach (BitmapFrame bmpSrc in decoderOk.Frames)
+            imageStreamSource = new FileStream(fileStrBadWatchAim, FileMode.Open, FileAccess.Read, FileShare.Read);
+            decoder = new GifBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            foreach (BitmapFrame bmpSrc in decoder.Frames)
             {
                 lock (bmpSrc)
                     watchAimBitmaps.Add(
@@ -182,7 +182,7 @@ namespace SpecificComponents.Detect
                         )
                     );
             }
-            imageStreamSourceOk.Close();
+            imageStreamSource.Close();
         }
 
 
