@@ -67,12 +67,12 @@ namespace SpecificComponents.Detect
 
             //// initial value declaration
             Axis fourLEDAxis = new Axis(
-                (byte)0,
+                0,
                 "2 LED system target"
             );
             // thumbstick axis 
             Axis nunChuckAxis = new Axis(
-                (byte)1,
+                1,
                 "Nunchuck thumbstick"
             );
 
