@@ -172,12 +172,12 @@ namespace SpecificComponents.Detect
 
 
 
-            var v1 = actualMiddlePointIRLEDCalibrationData.distance - defaultCalibration[5].distance;
+            var distanceDifference = actualMiddlePointIRLEDCalibrationData.distance - defaultCalibration[5].distance;
 
-            adjustDistanceForCalibrationPoint(1, calibrationPointMiddleStart, v1 * lensScaleFactor, ref defaultCalibration);
-            adjustDistanceForCalibrationPoint(2, calibrationPointMiddleStart, v1 * lensScaleFactor, ref defaultCalibration);
-            adjustDistanceForCalibrationPoint(3, calibrationPointMiddleStart, v1 * lensScaleFactor, ref defaultCalibration);
-            adjustDistanceForCalibrationPoint(4, calibrationPointMiddleStart, v1 * lensScaleFactor, ref defaultCalibration);
+            adjustDistanceForCalibrationPoint(1, calibrationPointMiddleStart, distanceDifference * lensScaleFactor, ref defaultCalibration);
+            adjustDistanceForCalibrationPoint(2, calibrationPointMiddleStart, distanceDifference * lensScaleFactor, ref defaultCalibration);
+            adjustDistanceForCalibrationPoint(3, calibrationPointMiddleStart, distanceDifference * lensScaleFactor, ref defaultCalibration);
+            adjustDistanceForCalibrationPoint(4, calibrationPointMiddleStart, distanceDifference * lensScaleFactor, ref defaultCalibration);
 
 
 
