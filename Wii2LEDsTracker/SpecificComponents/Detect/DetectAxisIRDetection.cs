@@ -551,8 +551,7 @@ namespace SpecificComponents.Detect
                                 if (sameAmountPointCount > 1)
                                 {
                                     sameAmountPointCount_sameLEDPointUnavaible++;
-                                    int tmpMinLenght = commonKonfigurator.getLessBrightLEDModeIRMergeDistance();
-                                    if (sameAmountPointCount_sameLEDPointUnavaible > tmpMinLenght)
+                                    if (sameAmountPointCount_sameLEDPointUnavaible > commonKonfigurator.getLessBrightLEDModeIRMergeDistance())
                                     {
 
                                         sameAmountPointCount = 0;
