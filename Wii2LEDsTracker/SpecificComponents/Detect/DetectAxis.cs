@@ -66,7 +66,7 @@ namespace SpecificComponents.Detect
         {
 
             //// initial value declaration
-            Axis fourLEDAxis = new Axis(
+            Axis twoLEDAxis = new Axis(
                 0,
                 "2 LED system target"
             );
@@ -77,11 +77,11 @@ namespace SpecificComponents.Detect
             );
 
             deviceInfo.axisStates = new AxisList();
-            deviceInfo.axisStates.Add(fourLEDAxis);
+            deviceInfo.axisStates.Add(twoLEDAxis);
             deviceInfo.axisStates.Add(nunChuckAxis);
 
             setupNunChuckAxis(ref nunChuckAxis, args);
-            setup2LEDAxis(ref fourLEDAxis, args);
+            setup2LEDAxis(ref twoLEDAxis, args);
 
             return (this.detectAxisIRCalibration.calibrationState != -1);
         }
@@ -95,7 +95,7 @@ namespace SpecificComponents.Detect
             nunChuckAxis.percentY = wiimoteState.NunchukState.Joystick.Y * 100F + 50f;
         }
 
-        private void setup2LEDAxis(ref Axis fourLEDAxis, WiimoteChangedEventArgs args)
+        private void setup2LEDAxis(ref Axis twoLEDAxis, WiimoteChangedEventArgs args)
         {
             WiimoteState wiimoteState = args.WiimoteState;
 
@@ -108,7 +108,7 @@ namespace SpecificComponents.Detect
             }
 
             // detect with current calibration state
-            this.detectAxisIRDetection.detect2LEDIRPattern(ref fourLEDAxis, args);
+            this.detectAxisIRDetection.detect2LEDIRPattern(ref twoLEDAxis, args);
 
             this.detectAxisIRCalibration.calibrationFor2LEDs(
                 args

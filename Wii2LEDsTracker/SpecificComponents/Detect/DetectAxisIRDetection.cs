@@ -25,7 +25,7 @@ namespace SpecificComponents.Detect
             return new DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator.getInstance(), DetectAxisIRCalibrationCalculations.create(), detectAixsIRPreview, CommonKonfigurator.getInstance());
         }
 
-        private Axis oldFourLEDAxis = new Axis(0, "2 LED system target", null, null);
+        private Axis oldTwoLEDAxis = new Axis(0, "2 LED system target", null, null);
 
         private DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator detectAxisIRCalibrationDefaultKonfigurator, DetectAxisIRCalibrationCalculations detectAxisIRCalibrationCalculations, DetectAixsIRPreview detectAixsIRPreview, CommonKonfigurator commonKonfigurator)
         {
@@ -77,7 +77,7 @@ namespace SpecificComponents.Detect
             return false;
         }
 
-        public void detect2LEDIRPattern(ref Axis fourLEDAxis, WiimoteChangedEventArgs args, Dictionary<int, IRLEDCalibrationData> calibrationOverride = null, float? lensScaleFactorOverride = null)
+        public void detect2LEDIRPattern(ref Axis twoLEDAxis, WiimoteChangedEventArgs args, Dictionary<int, IRLEDCalibrationData> calibrationOverride = null, float? lensScaleFactorOverride = null)
         {
 
             if (getAvailablePointCount(args.WiimoteState.IRState.IRSensors) == 1 && calibrationOverride == null && lastWorkingState != null)
@@ -131,8 +131,8 @@ namespace SpecificComponents.Detect
 
             if (getAvailablePointCount(args.WiimoteState.IRState.IRSensors) < 2)
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
             }
 
@@ -159,8 +159,8 @@ namespace SpecificComponents.Detect
 
             if (actualMiddlePointIRLEDCalibrationData.irSensor.Count < 2)
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
             }
 
@@ -196,8 +196,8 @@ namespace SpecificComponents.Detect
 
             if (float.IsInfinity(calculatedMiddleLeftPoint.X) || float.IsInfinity(calculatedMiddleLeftPoint.X))
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
 
 
@@ -205,22 +205,22 @@ namespace SpecificComponents.Detect
 
             if (float.IsInfinity(calculatedMiddleLeftPoint.Y) || float.IsInfinity(calculatedMiddleLeftPoint.Y))
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
             }
 
             if (float.IsInfinity(calculatedSensorMiddleLeftPoint.X) || float.IsInfinity(calculatedSensorMiddleLeftPoint.X))
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
             }
 
             if (float.IsInfinity(calculatedSensorMiddleLeftPoint.Y) || float.IsInfinity(calculatedSensorMiddleLeftPoint.Y))
             {
-                fourLEDAxis.percentX = oldFourLEDAxis.percentX;
-                fourLEDAxis.percentY = oldFourLEDAxis.percentY;
+                twoLEDAxis.percentX = oldTwoLEDAxis.percentX;
+                twoLEDAxis.percentY = oldTwoLEDAxis.percentY;
                 return;
             }
 
@@ -304,7 +304,7 @@ namespace SpecificComponents.Detect
 
 
 
-            fourLEDAxis.percentX = 100 - (100 / ((defaultCalibration[2].middlePoint.X + xFaktorAdjustXOffset) - (calibrationPoint1.X + xStartAdjustOffset))) * (point.X - (calibrationPoint1.X + xStartAdjustOffset));
+            twoLEDAxis.percentX = 100 - (100 / ((defaultCalibration[2].middlePoint.X + xFaktorAdjustXOffset) - (calibrationPoint1.X + xStartAdjustOffset))) * (point.X - (calibrationPoint1.X + xStartAdjustOffset));
 
 
             PointF calibrationPointY = defaultCalibration[1].middlePoint;
@@ -317,9 +317,9 @@ namespace SpecificComponents.Detect
 
 
 
-            fourLEDAxis.percentY = 100 - ((100 / (calibrationPointY2.Y - calibrationPointY.Y)) * (point.Y - calibrationPointY.Y));
+            twoLEDAxis.percentY = 100 - ((100 / (calibrationPointY2.Y - calibrationPointY.Y)) * (point.Y - calibrationPointY.Y));
 
-            oldFourLEDAxis = fourLEDAxis;
+            oldTwoLEDAxis = twoLEDAxis;
 
             lastWorkingState = args.WiimoteState.IRState.IRSensors.GetClone();
 
