@@ -13,7 +13,7 @@ namespace SpecificComponents.Detect
 
         public delegate void DelegateOnCalibrationFinnished();
 
-        private DetectAixsIRPreview detectAixsIRPreview;
+        private DetectAxisIRPreview detectAxisIRPreview;
         private DetectAxisIRCalibration detectAxisIRCalibration;
         private DetectAxisIRDetection detectAxisIRDetection;
         private CommonKonfigurator commonKonfigurator;
@@ -26,17 +26,17 @@ namespace SpecificComponents.Detect
         public static DetectAxis create(
             string deviceId
         ) {
-            DetectAixsIRPreview detectAixsIRPreview = DetectAixsIRPreview.create(2); // min 1, normal 2, unbalanced 4, slow 8
+            DetectAxisIRPreview detectAxisIRPreview = DetectAxisIRPreview.create(2); // min 1, normal 2, unbalanced 4, slow 8
             DetectAxisIRDetection detectAxisIRDetection = DetectAxisIRDetection.create(
-                detectAixsIRPreview
+                detectAxisIRPreview
             );
             DetectAxisIRCalibration detectAxisIRCalibration = DetectAxisIRCalibration.create(
-                detectAixsIRPreview,
+                detectAxisIRPreview,
                 detectAxisIRDetection
             );
             return new DetectAxis(
                 deviceId,
-                detectAixsIRPreview,
+                detectAxisIRPreview,
                 detectAxisIRCalibration,
                 detectAxisIRDetection,
                 CommonKonfigurator.getInstance(),
@@ -48,14 +48,14 @@ namespace SpecificComponents.Detect
 
         private DetectAxis(
             string deviceId,
-            DetectAixsIRPreview detectAixsIRPreview,
+            DetectAxisIRPreview detectAxisIRPreview,
             DetectAxisIRCalibration detectAxisIRCalibration,
             DetectAxisIRDetection detectAxisIRDetection,
             CommonKonfigurator commonKonfigurator,
             AppInfoSingleton appInfo
         ) {
             this.deviceId = deviceId;
-            this.detectAixsIRPreview = detectAixsIRPreview;
+            this.detectAxisIRPreview = detectAxisIRPreview;
             this.detectAxisIRCalibration = detectAxisIRCalibration;
             this.detectAxisIRDetection = detectAxisIRDetection;
             this.commonKonfigurator = commonKonfigurator;
@@ -102,9 +102,9 @@ namespace SpecificComponents.Detect
             // currently calibrationHandling and cam stream to window
             if (this.appInfo.showCamPreview() || this.detectAxisIRCalibration.calibrationState != -1)
             {
-                this.detectAixsIRPreview.clearPreview();
-                this.detectAixsIRPreview.showCalibration(this.detectAxisIRCalibration.calibrationState);
-                this.detectAixsIRPreview.showPreviewIRs(wiimoteState);
+                this.detectAxisIRPreview.clearPreview();
+                this.detectAxisIRPreview.showCalibration(this.detectAxisIRCalibration.calibrationState);
+                this.detectAxisIRPreview.showPreviewIRs(wiimoteState);
             }
 
             // detect with current calibration state
@@ -136,9 +136,9 @@ namespace SpecificComponents.Detect
 
         private void triggerUpdateIR()
         {
-            lock(this.detectAixsIRPreview.previewImage)
+            lock(this.detectAxisIRPreview.previewImage)
             {
-                Image previewClone = this.detectAixsIRPreview.previewImage.Clone() as Image;
+                Image previewClone = this.detectAxisIRPreview.previewImage.Clone() as Image;
                 Image triggerImg = new Bitmap(previewClone);
                 previewClone.Dispose();
 
@@ -168,19 +168,19 @@ namespace SpecificComponents.Detect
         {
             this.detectAxisIRCalibration.stopDeviceCalibration();
             Delay.executeAfter(200, () => { // remove preview and add after fixed delay
-                this.detectAixsIRPreview.clearPreview();
+                this.detectAxisIRPreview.clearPreview();
                 this.triggerUpdateIR();
             });
         }
 
         public void setCalibrationMouseMove(float x, float y, float width, float height)
         {
-            this.detectAixsIRPreview.setCalibrationMouseMove(x, y, width, height);
+            this.detectAxisIRPreview.setCalibrationMouseMove(x, y, width, height);
         }
 
         public void setCalibrationMouseClick(float x, float y, float width, float height)
         {
-            this.detectAixsIRPreview.setCalibrationMouseClick(x, y, width, height);
+            this.detectAxisIRPreview.setCalibrationMouseClick(x, y, width, height);
         }
     }
 }

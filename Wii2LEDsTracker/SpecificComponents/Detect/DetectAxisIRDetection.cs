@@ -16,22 +16,22 @@ namespace SpecificComponents.Detect
         private DetectAxisIRCalibrationDefaultKonfigurator detectAxisIRCalibrationDefaultKonfigurator;
         private DetectAxisIRCalibrationCalculations detectAxisIRCalibrationCalculations;
 
-        private DetectAixsIRPreview detectAixsIRPreview;
+        private DetectAxisIRPreview detectAxisIRPreview;
 
         private CommonKonfigurator commonKonfigurator;
 
-        public static DetectAxisIRDetection create(DetectAixsIRPreview detectAixsIRPreview)
+        public static DetectAxisIRDetection create(DetectAxisIRPreview detectAxisIRPreview)
         {
-            return new DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator.getInstance(), DetectAxisIRCalibrationCalculations.create(), detectAixsIRPreview, CommonKonfigurator.getInstance());
+            return new DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator.getInstance(), DetectAxisIRCalibrationCalculations.create(), detectAxisIRPreview, CommonKonfigurator.getInstance());
         }
 
         private Axis oldTwoLEDAxis = new Axis(0, "2 LED system target", null, null);
 
-        private DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator detectAxisIRCalibrationDefaultKonfigurator, DetectAxisIRCalibrationCalculations detectAxisIRCalibrationCalculations, DetectAixsIRPreview detectAixsIRPreview, CommonKonfigurator commonKonfigurator)
+        private DetectAxisIRDetection(DetectAxisIRCalibrationDefaultKonfigurator detectAxisIRCalibrationDefaultKonfigurator, DetectAxisIRCalibrationCalculations detectAxisIRCalibrationCalculations, DetectAxisIRPreview detectAxisIRPreview, CommonKonfigurator commonKonfigurator)
         {
             this.detectAxisIRCalibrationDefaultKonfigurator = detectAxisIRCalibrationDefaultKonfigurator;
             this.detectAxisIRCalibrationCalculations = detectAxisIRCalibrationCalculations;
-            this.detectAixsIRPreview = detectAixsIRPreview;
+            this.detectAxisIRPreview = detectAxisIRPreview;
             this.commonKonfigurator = commonKonfigurator;
         }
 

@@ -9,16 +9,16 @@ using WiimoteLib;
 
 namespace SpecificComponents.Detect
 {
-    public class DetectAixsIRPreview
+    public class DetectAxisIRPreview
     {
         public Image previewImage;
         public Graphics preview;
         private int animationIndex = 0;
         private double? lastAnimationIndexChange;
 
-        public static DetectAixsIRPreview create(int quality)
+        public static DetectAxisIRPreview create(int quality)
         {
-            return new DetectAixsIRPreview(quality);
+            return new DetectAxisIRPreview(quality);
         }
 
         private float IrGraphicActualWidth = 1024f;
@@ -59,7 +59,7 @@ namespace SpecificComponents.Detect
         Dictionary<int, IRLEDCalibrationData> actualCalibrationData = new Dictionary<int, IRLEDCalibrationData>();
         Dictionary<int, IRLEDCalibrationData> actualModifiedData = new Dictionary<int, IRLEDCalibrationData>();
 
-        private DetectAixsIRPreview(int quality)
+        private DetectAxisIRPreview(int quality)
         {
             loadAnimations();
             setPreviewQuality(quality);
