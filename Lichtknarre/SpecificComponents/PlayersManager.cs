@@ -292,10 +292,10 @@ namespace SpecificComponents
 
 
 
-                TrackerPlugin instance = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
+                TrackerPlugin trackerPlugin = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
                 PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
                 playerInfoForDevice.playerIndex = playerIndex;
-                instance.updatePlayerInfoForDevice(deviceSetting.deviceId, playerInfoForDevice);
+                trackerPlugin.updatePlayerInfoForDevice(deviceSetting.deviceId, playerInfoForDevice);
 
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
