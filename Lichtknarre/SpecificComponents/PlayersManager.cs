@@ -410,8 +410,7 @@ namespace SpecificComponents
                     PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
                     PlayerSetting playerSetting2 = playerKonfigurator.getPlayerSettingByIndex(playerIndex + 1);
                     string tempSwitch = playerSetting1.preferedDeviceId;
-                    string prefDeviceIdTemp2 = playerSetting2.preferedDeviceId;
-                    playerSetting1.preferedDeviceId = prefDeviceIdTemp2;
+                    playerSetting1.preferedDeviceId = playerSetting2.preferedDeviceId;
                     playerSetting2.preferedDeviceId = tempSwitch;
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting1, true);
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex + 1, playerSetting2, true);
@@ -433,8 +432,7 @@ namespace SpecificComponents
                     PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
                     playerInfoForDevice.playerIndex = playerIndex;
                     
-                    TrackerPlugin TrackerPluginInstance = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier);
-                    TrackerPluginInstance.updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier).updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
 
                 }
 
@@ -449,8 +447,7 @@ namespace SpecificComponents
                     PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
                     playerInfoForDevice1.playerIndex = playerIndex+1;
 
-                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier);
-                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
@@ -474,8 +471,7 @@ namespace SpecificComponents
                     PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
                     PlayerSetting playerSetting2 = playerKonfigurator.getPlayerSettingByIndex(playerIndex-1);
                     string tempSwitch = playerSetting1.preferedDeviceId;
-                    string prefDeviceIdTemp2 = playerSetting2.preferedDeviceId;
-                    playerSetting1.preferedDeviceId = prefDeviceIdTemp2;
+                    playerSetting1.preferedDeviceId = playerSetting2.preferedDeviceId;
                     playerSetting2.preferedDeviceId = tempSwitch;
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting1,true);
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex-1, playerSetting2, true);
@@ -498,8 +494,7 @@ namespace SpecificComponents
                     playerInfoForDevice.playerIndex = playerIndex;
 
 
-                    TrackerPlugin TrackerPluginInstance = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier);
-                    TrackerPluginInstance.updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier).updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 if (actualUsedDeviceSettings == null)
@@ -513,8 +508,7 @@ namespace SpecificComponents
                     PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
                     playerInfoForDevice1.playerIndex = playerIndex-1;
 
-                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier);
-                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
