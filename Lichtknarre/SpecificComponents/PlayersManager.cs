@@ -383,10 +383,10 @@ namespace SpecificComponents
                 {
                     if (!playersList.ContainsKey(i))
                     {
-                        PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(i);
-                        Player player1 = new Player(playerSetting1);
-                        playersList[i] = player1;
-                        setConnectorPluginWrapperForPlayer(i, player1.actualPlayerSetting.selectedConnectorPlugin);
+                        PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(i);
+                        Player player = new Player(playerSetting);
+                        playersList[i] = player;
+                        setConnectorPluginWrapperForPlayer(i, player.actualPlayerSetting.selectedConnectorPlugin);
                     }
                 }
             }
@@ -399,9 +399,9 @@ namespace SpecificComponents
                 if (!playersList.ContainsKey(playerIndex + 1))
                 {
                     PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(playerIndex + 1);
-                    Player player1 = new Player(playerSetting);
-                    playersList[playerIndex + 1] = player1;
-                    setConnectorPluginWrapperForPlayer(playerIndex + 1, player1.actualPlayerSetting.selectedConnectorPlugin);
+                    Player player = new Player(playerSetting);
+                    playersList[playerIndex + 1] = player;
+                    setConnectorPluginWrapperForPlayer(playerIndex + 1, player.actualPlayerSetting.selectedConnectorPlugin);
                 }
 
                 // Switch the device settings first, which is saved in a config file.
@@ -444,10 +444,10 @@ namespace SpecificComponents
                 {
                     this.playersList[playerIndex + 1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                    playerInfoForDevice1.playerIndex = playerIndex+1;
+                    PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
+                    playerInfoForDevice.playerIndex = playerIndex+1;
 
-                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
@@ -505,10 +505,10 @@ namespace SpecificComponents
                 {
                     this.playersList[playerIndex-1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                    playerInfoForDevice1.playerIndex = playerIndex-1;
+                    PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
+                    playerInfoForDevice.playerIndex = playerIndex-1;
 
-                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
