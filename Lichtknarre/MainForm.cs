@@ -55,7 +55,7 @@ namespace Lichtknarre
             tabControl.TabPages.Add(createSettingsTab());
             Controls.Add(tabControl);
 
-            playersManager.onPlayerListChanged += (list, totalPlayerCount, scrollToPlayerIndex) => onUiThread(() => showPlayers(list, totalPlayerCount, scrollToPlayerIndex));
+            playersManager.onPlayerListChanged += (list, highestPlayerIndex, scrollToPlayerIndex) => onUiThread(() => showPlayers(list, highestPlayerIndex, scrollToPlayerIndex));
             playersManager.onConnectorPluginChangedForPlayer += (playerIndex) => onUiThread(() =>
             {
                 if (playerIndex == connectorSettingsPlayerIndex) showConnectorSettings(playerIndex);
@@ -107,9 +107,9 @@ namespace Lichtknarre
         }
 
         /**
-         * Shows a row for every player (the highest player index is totalPlayerCount) and a tab for every connected device.
+         * Shows a row for every player up to highestPlayerIndex and a tab for every connected device.
          */
-        private void showPlayers(Dictionary<int, Player> list, int totalPlayerCount, int? scrollToPlayerIndex)
+        private void showPlayers(Dictionary<int, Player> list, int highestPlayerIndex, int? scrollToPlayerIndex)
         {
             playerList = new Dictionary<int, Player>(list);
             List<string> connectedDevices = new List<string>();
@@ -117,7 +117,7 @@ namespace Lichtknarre
             // The rows are not disposed, as they hold the controls of the tracker plugins.
             playersPanel.Controls.Clear();
 
-            for (int playerIndex = 0; playerIndex <= totalPlayerCount; playerIndex++)
+            for (int playerIndex = 0; playerIndex <= highestPlayerIndex; playerIndex++)
             {
                 if (!playerList.ContainsKey(playerIndex)) continue;
                 Player player = playerList[playerIndex];

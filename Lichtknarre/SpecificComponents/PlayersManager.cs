@@ -20,7 +20,7 @@ namespace SpecificComponents
         public delegate void DelegateOnConnectorPluginChangedForPlayer(int playerIndex);
         public event DelegateOnConnectorPluginChangedForPlayer onConnectorPluginChangedForPlayer;
 
-        public delegate void DelegateOnPlayerListChanged(Dictionary<int, Player> playerList, int totalPlayerCount, int? scrollToPlayerIndex);
+        public delegate void DelegateOnPlayerListChanged(Dictionary<int, Player> playerList, int highestPlayerIndex, int? scrollToPlayerIndex);
         public event DelegateOnPlayerListChanged onPlayerListChanged;
 
         private TrackerPluginEventHandler trackerPluginEventHandler;

@@ -115,7 +115,7 @@ namespace Lichtknarre.Tests.MainApp
             stop();
             startedAt = DateTime.Now;
             playersManager = PlayersManager.getInstance();
-            playersManager.onPlayerListChanged += (list, count, scrollTo) => players = list;
+            playersManager.onPlayerListChanged += (list, highestPlayerIndex, scrollTo) => players = list;
         }
 
         private static DateTime startedAt;
