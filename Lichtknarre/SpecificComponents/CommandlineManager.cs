@@ -56,7 +56,7 @@ namespace SpecificComponents
             {
                 IpcClient ipcClient = new IpcClient();
                 ipcClient.Initialize(port: 12345);
-                string response = ipcClient.Send(commandlineString);
+                ipcClient.Send(commandlineString);
             }
             else
             {

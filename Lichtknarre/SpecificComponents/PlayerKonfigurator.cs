@@ -123,11 +123,10 @@ namespace SpecificComponents
 
         public int getPlayerIndexForRememberedDevice(string deviceId)
         {
-            int playerIndex = this.playerSettingList.FindIndex(delegate (PlayerSetting setting)
+            return this.playerSettingList.FindIndex(delegate (PlayerSetting setting)
             {
                 return setting.preferedDeviceId == deviceId;
             });
-            return playerIndex;
         }
 
         public void setDeviceForPlayerToRemember(string deviceId, int playerIndex)
