@@ -20,7 +20,7 @@ namespace SpecificComponents
         public delegate void DelegateOnConnectorPluginChangedForPlayer(int playerIndex);
         public event DelegateOnConnectorPluginChangedForPlayer onConnectorPluginChangedForPlayer;
 
-        public delegate void DelegateOnPlayerListChanged(Dictionary<int, Player> playerList, int totalPlayerCount, int? scrollToPlayerIndex);
+        public delegate void DelegateOnPlayerListChanged(Dictionary<int, Player> playerList, int highestPlayerIndex, int? scrollToPlayerIndex);
         public event DelegateOnPlayerListChanged onPlayerListChanged;
 
         private TrackerPluginEventHandler trackerPluginEventHandler;
@@ -292,10 +292,10 @@ namespace SpecificComponents
 
 
 
-                TrackerPlugin instance = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
+                TrackerPlugin trackerPlugin = TrackerPluginDLLInstancePool.getInstance(trackerPluginIdentifier);
                 PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
                 playerInfoForDevice.playerIndex = playerIndex;
-                instance.updatePlayerInfoForDevice(deviceSetting.deviceId, playerInfoForDevice);
+                trackerPlugin.updatePlayerInfoForDevice(deviceSetting.deviceId, playerInfoForDevice);
 
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
@@ -383,10 +383,10 @@ namespace SpecificComponents
                 {
                     if (!playersList.ContainsKey(i))
                     {
-                        PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(i);
-                        Player player1 = new Player(playerSetting1);
-                        playersList[i] = player1;
-                        setConnectorPluginWrapperForPlayer(i, player1.actualPlayerSetting.selectedConnectorPlugin);
+                        PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(i);
+                        Player player = new Player(playerSetting);
+                        playersList[i] = player;
+                        setConnectorPluginWrapperForPlayer(i, player.actualPlayerSetting.selectedConnectorPlugin);
                     }
                 }
             }
@@ -399,9 +399,9 @@ namespace SpecificComponents
                 if (!playersList.ContainsKey(playerIndex + 1))
                 {
                     PlayerSetting playerSetting = playerKonfigurator.getPlayerSettingByIndex(playerIndex + 1);
-                    Player player1 = new Player(playerSetting);
-                    playersList[playerIndex + 1] = player1;
-                    setConnectorPluginWrapperForPlayer(playerIndex + 1, player1.actualPlayerSetting.selectedConnectorPlugin);
+                    Player player = new Player(playerSetting);
+                    playersList[playerIndex + 1] = player;
+                    setConnectorPluginWrapperForPlayer(playerIndex + 1, player.actualPlayerSetting.selectedConnectorPlugin);
                 }
 
                 // Switch the device settings first, which is saved in a config file.
@@ -410,8 +410,7 @@ namespace SpecificComponents
                     PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
                     PlayerSetting playerSetting2 = playerKonfigurator.getPlayerSettingByIndex(playerIndex + 1);
                     string tempSwitch = playerSetting1.preferedDeviceId;
-                    string prefDeviceIdTemp2 = playerSetting2.preferedDeviceId;
-                    playerSetting1.preferedDeviceId = prefDeviceIdTemp2;
+                    playerSetting1.preferedDeviceId = playerSetting2.preferedDeviceId;
                     playerSetting2.preferedDeviceId = tempSwitch;
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting1, true);
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex + 1, playerSetting2, true);
@@ -433,8 +432,7 @@ namespace SpecificComponents
                     PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
                     playerInfoForDevice.playerIndex = playerIndex;
                     
-                    TrackerPlugin TrackerPluginInstance = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier);
-                    TrackerPluginInstance.updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier).updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
 
                 }
 
@@ -446,11 +444,10 @@ namespace SpecificComponents
                 {
                     this.playersList[playerIndex + 1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                    playerInfoForDevice1.playerIndex = playerIndex+1;
+                    PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
+                    playerInfoForDevice.playerIndex = playerIndex+1;
 
-                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier);
-                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex+1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
@@ -474,8 +471,7 @@ namespace SpecificComponents
                     PlayerSetting playerSetting1 = playerKonfigurator.getPlayerSettingByIndex(playerIndex);
                     PlayerSetting playerSetting2 = playerKonfigurator.getPlayerSettingByIndex(playerIndex-1);
                     string tempSwitch = playerSetting1.preferedDeviceId;
-                    string prefDeviceIdTemp2 = playerSetting2.preferedDeviceId;
-                    playerSetting1.preferedDeviceId = prefDeviceIdTemp2;
+                    playerSetting1.preferedDeviceId = playerSetting2.preferedDeviceId;
                     playerSetting2.preferedDeviceId = tempSwitch;
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex, playerSetting1,true);
                     playerKonfigurator.setPlayerSettingByIndex(playerIndex-1, playerSetting2, true);
@@ -498,8 +494,7 @@ namespace SpecificComponents
                     playerInfoForDevice.playerIndex = playerIndex;
 
 
-                    TrackerPlugin TrackerPluginInstance = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier);
-                    TrackerPluginInstance.updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex].trackerPluginIdentifier).updatePlayerInfoForDevice(trackerPluginDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 if (actualUsedDeviceSettings == null)
@@ -510,11 +505,10 @@ namespace SpecificComponents
                 {
                     this.playersList[playerIndex-1].applyDeviceToPlayer(actualUsedDeviceSettings, trackerPluginIdentifier);
 
-                    PlayerInfoForDevice playerInfoForDevice1 = new PlayerInfoForDevice();
-                    playerInfoForDevice1.playerIndex = playerIndex-1;
+                    PlayerInfoForDevice playerInfoForDevice = new PlayerInfoForDevice();
+                    playerInfoForDevice.playerIndex = playerIndex-1;
 
-                    TrackerPlugin TrackerPluginInstance1 = TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier);
-                    TrackerPluginInstance1.updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice1);
+                    TrackerPluginDLLInstancePool.getInstance(this.playersList[playerIndex-1].trackerPluginIdentifier).updatePlayerInfoForDevice(actualUsedDeviceSettings.deviceId, playerInfoForDevice);
                 }
 
                 // We take a new instance of the connector-plugin_chain, because the old one has might other connection, or connections that do not exist.
