@@ -474,7 +474,7 @@ namespace SpecificComponents
             var goodCalibrationStatus = calibrateDetectionAngles(ref tmpMessurePoints, ws.IRState.IRSensors, (float)angle, ws.IRState.RawMidpoint, ref tmpTollerance, ref tmpHorizontalDistance);
             var voffsetDistance = Math.Abs(tmpMessurePoints[3].nomalizedPoint.Y - tmpMessurePoints[1].nomalizedPoint.Y);
             var hoffsetDistance = Math.Abs(tmpMessurePoints[2].nomalizedPoint.X - tmpMessurePoints[0].nomalizedPoint.X);
-            var testam = MathHelper.findOriginOfIntersectingLines(
+            var crossCenter = MathHelper.findOriginOfIntersectingLines(
               tmpMessurePoints[0].nomalizedPoint,
               tmpMessurePoints[2].nomalizedPoint,
               tmpMessurePoints[1].nomalizedPoint,
@@ -485,45 +485,45 @@ namespace SpecificComponents
               IRGraphic.FillEllipse(new SolidBrush(Color.LightSeaGreen), (int)((mp.nomalizedPoint.X / IrGraphicQualityFactor) - 0) - 11, 368 - (int)((mp.nomalizedPoint.Y / IrGraphicQualityFactor) - 0) - 11, 22, 22);
             }
             //lines
-            var top = MathHelper.CalcAngle(tmpMessurePoints[0].nomalizedPoint, testam) + 90;
-            var bottom = MathHelper.CalcAngle(tmpMessurePoints[2].nomalizedPoint, testam) - 90;
-            var right = MathHelper.CalcAngle(tmpMessurePoints[1].nomalizedPoint, testam);
-            var left = MathHelper.CalcAngle(tmpMessurePoints[3].nomalizedPoint, testam) - 180;
+            var top = MathHelper.CalcAngle(tmpMessurePoints[0].nomalizedPoint, crossCenter) + 90;
+            var bottom = MathHelper.CalcAngle(tmpMessurePoints[2].nomalizedPoint, crossCenter) - 90;
+            var right = MathHelper.CalcAngle(tmpMessurePoints[1].nomalizedPoint, crossCenter);
+            var left = MathHelper.CalcAngle(tmpMessurePoints[3].nomalizedPoint, crossCenter) - 180;
             top = MathHelper.normalizeAngle(top);
             right = MathHelper.normalizeAngle(right);
             bottom = MathHelper.normalizeAngle(bottom);
             left = MathHelper.normalizeAngle(left);
             var rLineVEndYOffset = tmpMessurePoints[3].nomalizedPoint.Y - (voffsetDistance / 100 * DetectionDimensions.topBottomRatio);
             var rLineVEndOffset = new PointF(tmpMessurePoints[0].nomalizedPoint.X, rLineVEndYOffset);
-            rLineVEndOffset = MathHelper.RotatePoint(rLineVEndOffset, testam, top);
+            rLineVEndOffset = MathHelper.RotatePoint(rLineVEndOffset, crossCenter, top);
             var lLineVEndOffset = new PointF(tmpMessurePoints[2].nomalizedPoint.X, rLineVEndYOffset);
-            lLineVEndOffset = MathHelper.RotatePoint(lLineVEndOffset, testam, bottom);
+            lLineVEndOffset = MathHelper.RotatePoint(lLineVEndOffset, crossCenter, bottom);
             var rLineHEndXOffset = tmpMessurePoints[0].nomalizedPoint.X + ((hoffsetDistance / 100) * DetectionDimensions.leftRightRatio);
             var rLineHEndOffset = new PointF(rLineHEndXOffset, tmpMessurePoints[3].nomalizedPoint.Y);
-            rLineHEndOffset = MathHelper.RotatePoint(rLineHEndOffset, testam, left);
+            rLineHEndOffset = MathHelper.RotatePoint(rLineHEndOffset, crossCenter, left);
             var lLineHEndOffset = new PointF(rLineHEndXOffset, tmpMessurePoints[1].nomalizedPoint.Y);
-            lLineHEndOffset = MathHelper.RotatePoint(lLineHEndOffset, testam, right);
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(lLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineHEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineHEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(lLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineVEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawString("must be 360 or 0 ="+((int)left).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 30, 368 - testam.Y / IrGraphicQualityFactor-50);
-            IRGraphic.DrawString("must be 360 or 0 ="+((int)right).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 30, 368 - testam.Y / IrGraphicQualityFactor + 30);
-            IRGraphic.DrawString("must be 360 or 0 =" + ((int)top).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor + 20, 368 - testam.Y / IrGraphicQualityFactor);
-            IRGraphic.DrawString("must be 0=" + ((int)bottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 120, 368 - testam.Y / IrGraphicQualityFactor);
-            var percentLeftX = testam.X - tmpMessurePoints[0].nomalizedPoint.X;
-            var percentRightX = tmpMessurePoints[2].nomalizedPoint.X - testam.X;
-            var percentBottomY = tmpMessurePoints[3].nomalizedPoint.Y - testam.Y;
-            var percentTopY = testam.Y - tmpMessurePoints[1].nomalizedPoint.Y;
+            lLineHEndOffset = MathHelper.RotatePoint(lLineHEndOffset, crossCenter, right);
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(lLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineHEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineHEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(lLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawString("must be 360 or 0 ="+((int)left).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 30, 368 - crossCenter.Y / IrGraphicQualityFactor-50);
+            IRGraphic.DrawString("must be 360 or 0 ="+((int)right).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 30, 368 - crossCenter.Y / IrGraphicQualityFactor + 30);
+            IRGraphic.DrawString("must be 360 or 0 =" + ((int)top).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor + 20, 368 - crossCenter.Y / IrGraphicQualityFactor);
+            IRGraphic.DrawString("must be 0=" + ((int)bottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 120, 368 - crossCenter.Y / IrGraphicQualityFactor);
+            var percentLeftX = crossCenter.X - tmpMessurePoints[0].nomalizedPoint.X;
+            var percentRightX = tmpMessurePoints[2].nomalizedPoint.X - crossCenter.X;
+            var percentBottomY = tmpMessurePoints[3].nomalizedPoint.Y - crossCenter.Y;
+            var percentTopY = crossCenter.Y - tmpMessurePoints[1].nomalizedPoint.Y;
             var finalPercentLeft = (100 / voffsetDistance) * percentBottomY;
             var finalPercentRight = (100 / voffsetDistance) * percentTopY;
             var percentLeft = (100 / hoffsetDistance) * percentLeftX;
             var percentRight = (100 / hoffsetDistance) * percentRightX;
-            IRGraphic.DrawString("left ratio must be " + DetectionDimensions.leftRightRatio.ToString() + "=" + ((int)percentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 170, 368 - testam.Y / IrGraphicQualityFactor - 15);
-            IRGraphic.DrawString("right ratio must be " + (100 - DetectionDimensions.leftRightRatio).ToString() + "=" + ((int)percentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor + 20, 368 - testam.Y / IrGraphicQualityFactor - 15);
-            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 50, 368 - testam.Y / IrGraphicQualityFactor - 60);
-            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 50, 368 - testam.Y / IrGraphicQualityFactor + 40);
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawString("left ratio must be " + DetectionDimensions.leftRightRatio.ToString() + "=" + ((int)percentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 170, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
+            IRGraphic.DrawString("right ratio must be " + (100 - DetectionDimensions.leftRightRatio).ToString() + "=" + ((int)percentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor + 20, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
+            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor - 60);
+            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor + 40);
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
             var antiTollerance = 2f;
             isSatisfied = (
               (MathHelper.isNearBy(top, 360, antiTollerance) || MathHelper.isNearBy(top, 0, antiTollerance)) &&
