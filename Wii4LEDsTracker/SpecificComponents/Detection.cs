@@ -1530,12 +1530,12 @@ namespace SpecificComponents
       var confAngleCalib360 = this.angleTollerance / 100 * 100;
       var confAngleCalib360_2 = this.angleTollerance * 1.2f;
       var bigStepWaitTime = commonKonfigurator.getThreeHundredAndSixtyRotation() ? DetectionDimensions.bigStepWaitTime360 : DetectionDimensions.bigStepWaitTime180;
-      var their = Stopwatch.GetTimestamp();
+      var now = Stopwatch.GetTimestamp();
       if ((lastAngle >= rotationAngle + confAngleCalib360) && rotationAngle <= lastTmpAngle + confAngleCalib360_2 && rotationAngle >= lastTmpAngle - confAngleCalib360_2)
       {
         angleCorrectionTimestampToLeft = null;
         //give it a tiny extra time for controll detection
-        long minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = now - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToRight)
         {
           maxAngleChangeCalib360 = 10000;
@@ -1546,7 +1546,7 @@ namespace SpecificComponents
       {
         angleCorrectionTimestampToRight = null;
         //give it a tiny extra time for controll detection
-        long minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = now - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToLeft)
         {
           maxAngleChangeCalib360 = 10000;
@@ -1577,11 +1577,11 @@ namespace SpecificComponents
       }
       if (angleCorrectionTimestampToRight is null)
       {
-        angleCorrectionTimestampToRight = their;
+        angleCorrectionTimestampToRight = now;
       }
       if (angleCorrectionTimestampToLeft is null)
       {
-        angleCorrectionTimestampToLeft = their;
+        angleCorrectionTimestampToLeft = now;
       }
       if (foundSensors == 0)
       {
