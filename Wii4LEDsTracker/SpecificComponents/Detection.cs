@@ -429,13 +429,13 @@ namespace SpecificComponents
       float? angle = rotatedAngle;
       float adjustGyroValue = commonKonfigurator.getAdjustGyroValue();
       angle = angle + adjustGyroValue;
-      var foundPatternCounts = 0;
-      var foundPatternCounts2 = 0;
+      var detectedSensors = 0;
+      var realDetectedSensors = 0;
       if (angle != null && !float.IsInfinity(rotationAngle))
       {
-        searchPattern(ref axis, ref messurePoints, ws.IRState.IRSensors, (float)angle, ref foundPatternCounts, ref foundPatternCounts2, ws);
+        searchPattern(ref axis, ref messurePoints, ws.IRState.IRSensors, (float)angle, ref detectedSensors, ref realDetectedSensors, ws);
       }
-      if (!lastAngleBigStep && percentX != null && percentY != null && foundPatternCounts2 > 1 && commonKonfigurator.getThreeHundredAndSixtyRotation())
+      if (!lastAngleBigStep && percentX != null && percentY != null && realDetectedSensors > 1 && commonKonfigurator.getThreeHundredAndSixtyRotation())
       {
         float? smallestAngleTollerance = null;
         for (var i = 0; i < 4; i++)
@@ -631,7 +631,7 @@ namespace SpecificComponents
       {
         if (ws.ButtonState.B || ws.ButtonState.A)
         {
-          if ((int)foundPatternCounts2 == 4)
+          if (realDetectedSensors == 4)
           {
             buttonFornExtCalibStepPressed = true;
             var tmpMessurePoints = create4MessurePoints();
