@@ -515,14 +515,14 @@ namespace SpecificComponents
             var percentRightX = tmpMessurePoints[2].nomalizedPoint.X - crossCenter.X;
             var percentBottomY = tmpMessurePoints[3].nomalizedPoint.Y - crossCenter.Y;
             var percentTopY = crossCenter.Y - tmpMessurePoints[1].nomalizedPoint.Y;
-            var finalPercentLeft = (100 / voffsetDistance) * percentBottomY;
-            var finalPercentRight = (100 / voffsetDistance) * percentTopY;
+            var finalPercentTop = (100 / voffsetDistance) * percentBottomY;
+            var finalPercentBottom = (100 / voffsetDistance) * percentTopY;
             var percentLeft = (100 / hoffsetDistance) * percentLeftX;
             var percentRight = (100 / hoffsetDistance) * percentRightX;
             IRGraphic.DrawString("left ratio must be " + DetectionDimensions.leftRightRatio.ToString() + "=" + ((int)percentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 170, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
             IRGraphic.DrawString("right ratio must be " + (100 - DetectionDimensions.leftRightRatio).ToString() + "=" + ((int)percentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor + 20, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
-            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor - 60);
-            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor + 40);
+            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentTop).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor - 60);
+            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentBottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor + 40);
             IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
             var antiTollerance = 2f;
             isSatisfied = (
@@ -530,7 +530,7 @@ namespace SpecificComponents
               (MathHelper.isNearBy(right, 360, antiTollerance) || MathHelper.isNearBy(right, 0, antiTollerance)) &&
               (MathHelper.isNearBy(bottom, 360, antiTollerance) || MathHelper.isNearBy(bottom, 0, antiTollerance)) &&
               (MathHelper.isNearBy(left, 360, antiTollerance) || MathHelper.isNearBy(left, 0, antiTollerance)) &&
-              (MathHelper.isNearBy(DetectionDimensions.leftRightRatio, percentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.leftRightRatio, percentRight, antiTollerance) && MathHelper.isNearBy(DetectionDimensions.topBottomRatio, finalPercentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.topBottomRatio - 1, finalPercentRight, antiTollerance))
+              (MathHelper.isNearBy(DetectionDimensions.leftRightRatio, percentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.leftRightRatio, percentRight, antiTollerance) && MathHelper.isNearBy(DetectionDimensions.topBottomRatio, finalPercentTop, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.topBottomRatio - 1, finalPercentBottom, antiTollerance))
             );
             if(isSatisfied)
             {
