@@ -1560,18 +1560,18 @@ namespace SpecificComponents
         angleCorrectionTimestampToLeft = null;
       }
       this.lastTmpAngle = rotationAngle;
-      var angleDiff4 = 0.012f;
-      if (Math.Abs((float)this.lastAngle - rotationAngle) > angleDiff4)
+      var angleStep = 0.012f;
+      if (Math.Abs((float)this.lastAngle - rotationAngle) > angleStep)
       {
         for (int i = 0; i < maxAngleChangeCalib360; i++)
         {
           if (this.lastAngle > rotationAngle)
           {
-            this.lastAngle = this.lastAngle - (float)angleDiff4;
+            this.lastAngle = this.lastAngle - angleStep;
           }
           else
           {
-            this.lastAngle = this.lastAngle + (float)angleDiff4;
+            this.lastAngle = this.lastAngle + angleStep;
           }
         }
       }
