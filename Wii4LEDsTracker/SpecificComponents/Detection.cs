@@ -265,7 +265,7 @@ namespace SpecificComponents
             lowest_diff = tmpDiff;
           }
         }
-        var diff = (float)lowest_diff.Value / 2;
+        var diff = lowest_diff.Value / 2;
         if (lowest_diff.HasValue && diff > DetectionDimensions.minAngleTolleranceWhenCalibrating)
         {
           tmpAngleTollerance = diff;
@@ -854,7 +854,7 @@ namespace SpecificComponents
               line1EndPoint.Y = (float)(item1.Y + (Math.Sin((angle + 90) * Math.PI / 180) * 100));
               if (showDebugInfos)
               {
-                IRGraphic.DrawLine(new Pen(Color.Yellow), (float)item1.X / IrGraphicQualityFactor, ((float)item1.Y) / IrGraphicQualityFactor, (float)line1EndPoint.X / IrGraphicQualityFactor, (float)line1EndPoint.Y / IrGraphicQualityFactor);
+                IRGraphic.DrawLine(new Pen(Color.Yellow), item1.X / IrGraphicQualityFactor, item1.Y / IrGraphicQualityFactor, line1EndPoint.X / IrGraphicQualityFactor, line1EndPoint.Y / IrGraphicQualityFactor);
                 var degreeLabelPointX = (float)((line1EndPoint.X + (Math.Cos((angle + 90) * Math.PI / 180) * 25)) / IrGraphicQualityFactor);
                 var degreeLabelPointY = (float)(((line1EndPoint.Y + (Math.Sin((angle + 90) * Math.PI / 180) * 25)) - 40) / IrGraphicQualityFactor);
                 IRGraphic.DrawString(angle.ToString(), new Font(FontFamily.GenericSansSerif, 12, FontStyle.Regular), new SolidBrush(Color.Red), degreeLabelPointX - ((angle.ToString()).Length * 5), 368 - degreeLabelPointY);
@@ -876,11 +876,11 @@ namespace SpecificComponents
                     foundPatternCounts++;
                     if (this.showCamPreview() && !takeCalibrationSnapshot)
                     {
-                      IRGraphic.DrawString(sensorData[index1].Size.ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 24, FontStyle.Regular), new SolidBrush(Color.LightBlue), ((float)item1.X / IrGraphicQualityFactor), 368 - ((float)item1.Y / IrGraphicQualityFactor));
+                      IRGraphic.DrawString(sensorData[index1].Size.ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 24, FontStyle.Regular), new SolidBrush(Color.LightBlue), (item1.X / IrGraphicQualityFactor), 368 - (item1.Y / IrGraphicQualityFactor));
                     }
                     if (showDebugInfos)
                     {
-                      IRGraphic.DrawString("X:" + sensorData[index1].RawPosition.X + " - Y:" + sensorData[index1].RawPosition.Y, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.LightBlue), ((float)item1.X / IrGraphicQualityFactor), 368 - ((float)item1.Y / IrGraphicQualityFactor));
+                      IRGraphic.DrawString("X:" + sensorData[index1].RawPosition.X + " - Y:" + sensorData[index1].RawPosition.Y, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.LightBlue), (item1.X / IrGraphicQualityFactor), 368 - (item1.Y / IrGraphicQualityFactor));
                     }
                   }
                 }
@@ -971,7 +971,7 @@ namespace SpecificComponents
         {
           PointF forCalc;
           forCalc = new PointF();
-          forCalc = MathHelper.RotatePoint(sensorData[(int)trackedI].RawPosition, (PointF)middlePoint, rotationAngle);
+          forCalc = MathHelper.RotatePoint(sensorData[(int)trackedI].RawPosition, middlePoint, rotationAngle);
           double? lastDistance = null;
           var ix = 0;
           if (messurePointIndex is null)
@@ -1055,15 +1055,15 @@ namespace SpecificComponents
         if (refMP[1].found && refMP[3].found)
         {
           var tmpDifference = Math.Abs(refMP[1].nomalizedPoint.Y - refMP[3].nomalizedPoint.Y);
-          var tmpHoffset = ((tmpDifference * (float)aspectRatioX) / 2);
+          var tmpHoffset = ((tmpDifference * aspectRatioX) / 2);
           //left
-          refMP[0].nomalizedPoint.X = (float)refMP[1].nomalizedPoint.X - tmpHoffset;
-          refMP[0].nomalizedPoint.Y = (float)refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * (float)this.ratioY20Left);
+          refMP[0].nomalizedPoint.X = refMP[1].nomalizedPoint.X - tmpHoffset;
+          refMP[0].nomalizedPoint.Y = refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * this.ratioY20Left);
           refMP[0].found = (takeCalibrationSnapshot ? false : true);
           detectedSensors++;
           //right
-          refMP[2].nomalizedPoint.X = (float)refMP[1].nomalizedPoint.X + tmpHoffset;
-          refMP[2].nomalizedPoint.Y = (float)refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * (float)this.ratioY20Left);
+          refMP[2].nomalizedPoint.X = refMP[1].nomalizedPoint.X + tmpHoffset;
+          refMP[2].nomalizedPoint.Y = refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * this.ratioY20Left);
           refMP[2].found = (takeCalibrationSnapshot ? false : true);
           detectedSensors++;
         }
@@ -1269,13 +1269,13 @@ namespace SpecificComponents
       }
       else if (messurePoints[2].found && messurePoints[3].found)
       {
-        y1 = (float)(messurePoints[2].nomalizedPoint.Y + (((float)messurePoints[2].nomalizedPoint.Y - (float)messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Right)) * (float)this.ratioY20Right);
+        y1 = (float)(messurePoints[2].nomalizedPoint.Y + ((messurePoints[2].nomalizedPoint.Y - messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Right)) * this.ratioY20Right);
         messurePoints[1].foundNormalizedInterpolationY = true;
         messurePoints[1].nomalizedPoint.Y = (float)y1;
       }
       else if (messurePoints[3].found && messurePoints[0].found)
       {
-        y1 = (float)(messurePoints[0].nomalizedPoint.Y + (((float)messurePoints[0].nomalizedPoint.Y - (float)messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Left)) * (float)this.ratioY20Left);
+        y1 = (float)(messurePoints[0].nomalizedPoint.Y + ((messurePoints[0].nomalizedPoint.Y - messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Left)) * this.ratioY20Left);
         messurePoints[1].foundNormalizedInterpolationY = true;
         messurePoints[1].nomalizedPoint.Y = (float)y1;
       }
@@ -1290,13 +1290,13 @@ namespace SpecificComponents
       {
         if (messurePoints[2].found)
         {
-          y2 = (float)(messurePoints[2].nomalizedPoint.Y + (((float)messurePoints[2].nomalizedPoint.Y - (float)messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Right)) * (float)this.ratioY80Right);
+          y2 = (float)(messurePoints[2].nomalizedPoint.Y + ((messurePoints[2].nomalizedPoint.Y - messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Right)) * this.ratioY80Right);
           messurePoints[3].foundNormalizedInterpolationY = true;
           messurePoints[3].nomalizedPoint.Y = (int)y2;
         }
         else if (messurePoints[0].found)
         {
-          y2 = (float)(messurePoints[0].nomalizedPoint.Y + (((float)messurePoints[0].nomalizedPoint.Y - (float)messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Left)) * (float)this.ratioY80Left);
+          y2 = (float)(messurePoints[0].nomalizedPoint.Y + ((messurePoints[0].nomalizedPoint.Y - messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Left)) * this.ratioY80Left);
           messurePoints[3].foundNormalizedInterpolationY = true;
           messurePoints[3].nomalizedPoint.Y = (int)y2;
         }
@@ -1308,8 +1308,8 @@ namespace SpecificComponents
         if (!takeCalibrationSnapshot)
         {
           //add sight
-          y1 = y1 + (float)((fullheight2 / 100) * ((float)this.ratioBottomOffset));
-          y2 = y2 - (float)((fullheight2 / 100) * ((float)this.ratioTopOffset));
+          y1 = y1 + (float)((fullheight2 / 100) * this.ratioBottomOffset);
+          y2 = y2 - (float)((fullheight2 / 100) * this.ratioTopOffset);
         }
         fullheight = y2 - y1;
         var yFromMiddleToLeft = middlePoint.Y - (float)y1;
@@ -1345,13 +1345,13 @@ namespace SpecificComponents
       {
         if (messurePoints[1].found)
         {
-          x1 = (float)(messurePoints[1].nomalizedPoint.X - (((float)messurePoints[2].nomalizedPoint.X - (float)messurePoints[1].nomalizedPoint.X) / (float)this.ratioRightDown) * (float)(DetectionDimensions.full - this.ratioRightDown));
+          x1 = (float)(messurePoints[1].nomalizedPoint.X - ((messurePoints[2].nomalizedPoint.X - messurePoints[1].nomalizedPoint.X) / this.ratioRightDown) * (float)(DetectionDimensions.full - this.ratioRightDown));
           messurePoints[0].foundNormalizedInterpolationX = true;
           messurePoints[0].nomalizedPoint.X = (float)x1;
         }
         else if (messurePoints[3].found)
         {
-          x1 = (float)(messurePoints[3].nomalizedPoint.X - (((float)messurePoints[2].nomalizedPoint.X - (float)messurePoints[3].nomalizedPoint.X) / (float)this.ratioRightTop) * (float)(DetectionDimensions.full - this.ratioRightTop));
+          x1 = (float)(messurePoints[3].nomalizedPoint.X - ((messurePoints[2].nomalizedPoint.X - messurePoints[3].nomalizedPoint.X) / this.ratioRightTop) * (float)(DetectionDimensions.full - this.ratioRightTop));
           messurePoints[0].foundNormalizedInterpolationX = true;
           messurePoints[0].nomalizedPoint.X = (float)x1;
         }
@@ -1367,13 +1367,13 @@ namespace SpecificComponents
       {
         if (messurePoints[1].found)
         {
-          x2 = (float)(messurePoints[1].nomalizedPoint.X + (((float)messurePoints[1].nomalizedPoint.X - (float)messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftDown)) * (float)this.ratioLeftDown);
+          x2 = (float)(messurePoints[1].nomalizedPoint.X + ((messurePoints[1].nomalizedPoint.X - messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftDown)) * this.ratioLeftDown);
           messurePoints[2].foundNormalizedInterpolationX = true;
           messurePoints[2].nomalizedPoint.X = (float)x2;
         }
         else if (messurePoints[3].found)
         {
-          x2 = (float)(messurePoints[3].nomalizedPoint.X + (((float)messurePoints[3].nomalizedPoint.X - (float)messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftTop)) * (float)this.ratioLeftTop);
+          x2 = (float)(messurePoints[3].nomalizedPoint.X + ((messurePoints[3].nomalizedPoint.X - messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftTop)) * this.ratioLeftTop);
           messurePoints[2].foundNormalizedInterpolationX = true;
           messurePoints[2].nomalizedPoint.X = (float)x2;
         }
@@ -1384,8 +1384,8 @@ namespace SpecificComponents
         if (!takeCalibrationSnapshot)
         {
           //add sight
-          x1 = x1 + (float)((fullwidth / 100) * ((float)this.ratioLeftOffset));
-          x2 = x2 - (float)((fullwidth / 100) * ((float)this.ratioRightOffset));
+          x1 = x1 + (float)((fullwidth / 100) * this.ratioLeftOffset);
+          x2 = x2 - (float)((fullwidth / 100) * this.ratioRightOffset);
         }
         fullwidth = x2 - x1;
         var xFromMiddleToLeft = middlePoint.X - (float)x1;
@@ -1480,7 +1480,7 @@ namespace SpecificComponents
       if (this.percentX != null && this.percentY != null)
       {
         var valX = ((float)this.percentX - this.LastPercentX);
-        rotationSpeed = (float)Math.Sqrt((double)(valX * valX));
+        rotationSpeed = (float)Math.Sqrt(valX * valX);
         this.LastPercentX = (float)this.percentX;
         this.LastPercentY = (float)this.percentY;
       }
