@@ -257,9 +257,7 @@ namespace SpecificComponents
         float? lowest_diff = null;
         for (int i = 0; i < array.Count - 1; i++)
         {
-          var va2 = array[i];
-          var va3 = array[i + 1];
-          var tmpDiff = Math.Abs(va2 - va3);
+          var tmpDiff = Math.Abs(array[i] - array[i + 1]);
           if (lowest_diff is null || tmpDiff < lowest_diff)
           {
             lowest_diff = tmpDiff;
@@ -357,8 +355,7 @@ namespace SpecificComponents
             {
               var wiiMoteState = item.value;
               var lItemIndex = item.index;
-              var founLeds = getAvailablePointCount(wiiMoteState.IRState.IRSensors);
-              var lastLedCount = founLeds;
+              var lastLedCount = getAvailablePointCount(wiiMoteState.IRState.IRSensors);
               if (lastLedCount == actLedCount && lastLedCount > 0)
               {
                 //less leds no matter how bright (can be corner or midrange)
@@ -425,10 +422,8 @@ namespace SpecificComponents
       }
       var rotationAngle = commonKonfigurator.getThreeHundredAndSixtyRotation() ? MathHelper.calcWiiAngle3(ws.AccelState.Values) : MathHelper.calcWiiAngle2(ws.AccelState.Values);
       var messurePoints = create4MessurePoints(); //build 4 points
-      var rotatedAngle = wiiAngleToRotateAngle(rotationAngle, ws);
-      float? angle = rotatedAngle;
-      float adjustGyroValue = commonKonfigurator.getAdjustGyroValue();
-      angle = angle + adjustGyroValue;
+      float? angle = wiiAngleToRotateAngle(rotationAngle, ws);
+      angle = angle + commonKonfigurator.getAdjustGyroValue();
       var detectedSensors = 0;
       var realDetectedSensors = 0;
       if (angle != null && !float.IsInfinity(rotationAngle))
@@ -904,8 +899,7 @@ namespace SpecificComponents
               refMP[i2].found = false;
             }
             var distance = MathHelper.calcDistance(refMP[i].nomalizedPoint, refMP[i2].nomalizedPoint);
-            var disCond = distance < 40; // good value. dont set 40 to low! (35,37,39)
-            if (disCond)
+            if (distance < 40) // good value. dont set 40 to low! (35,37,39)
             {
               refMP[i].found = false;
               refMP[i2].found = false;
