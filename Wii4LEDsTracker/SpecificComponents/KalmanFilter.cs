@@ -12,12 +12,12 @@ namespace SpecificComponents
 
         public float filter(float angle, bool refresh)
         {
-            float lastOfNoSmoothnessAngle = this.x;
-            float predictedP_threat = p + q;
-            float kFactor = predictedP_threat / (predictedP_threat + r);
+            float lastFilteredAngle = this.x;
+            float predictedP = p + q;
+            float kFactor = predictedP / (predictedP + r);
             float measurement = angle;
-            float filteredValue = lastOfNoSmoothnessAngle + kFactor * (measurement - lastOfNoSmoothnessAngle);
-            float filteredP = (1 - kFactor) * predictedP_threat;
+            float filteredValue = lastFilteredAngle + kFactor * (measurement - lastFilteredAngle);
+            float filteredP = (1 - kFactor) * predictedP;
 
             if (refresh)
             {
@@ -32,30 +32,30 @@ namespace SpecificComponents
         public (float q, float r) EstimateNoise(float[] angles)
         {
             // Berechnung der Frame-zu-Frame-Schwankungen für q
-            float prewQ = 0.0f;
+            float estimatedQ = 0.0f;
             for (int i = 1; i < angles.Length; i++)
             {
                 float diff = angles[i] - angles[i - 1];
-                prewQ += diff * diff;
+                estimatedQ += diff * diff;
             }
-            prewQ /= (angles.Length - 1);
+            estimatedQ /= (angles.Length - 1);
 
             // Berechnung der Abweichung vom gefilterten Wert für r
-            float prewR = 0.0f;
+            float estimatedR = 0.0f;
             float liveX = this.x;
             float liveP = this.p;
             for (int i = 0; i < angles.Length; i++)
             {
                 float error = angles[i] - this.filter(angles[i], false);
-                prewR += error * error;
+                estimatedR += error * error;
                 //rset the filter
                 this.x = liveX;
                 this.p = liveP;
             }
-            prewR /= (angles.Length);
+            estimatedR /= (angles.Length);
 
 
-            return (prewQ, prewR);
+            return (estimatedQ, estimatedR);
         }
     }
 }
