@@ -15,8 +15,7 @@ namespace SpecificComponents
             float lastFilteredAngle = this.x;
             float predictedP = p + q;
             float kFactor = predictedP / (predictedP + r);
-            float measurement = angle;
-            float filteredValue = lastFilteredAngle + kFactor * (measurement - lastFilteredAngle);
+            float filteredValue = lastFilteredAngle + kFactor * (angle - lastFilteredAngle);
             float filteredP = (1 - kFactor) * predictedP;
 
             if (refresh)
