@@ -171,9 +171,9 @@ namespace GenericComponents
 
         public static float calcWiiAngle3(Point3F accelState)
         {
-            float x = accelState.Z;
-            float y = accelState.X;
-            PointF point1 = new PointF(y, x);
+            float z = accelState.Z;
+            float x = accelState.X;
+            PointF point1 = new PointF(x, z);
             PointF point2 = new PointF(0, 0);
             float angle = CalcAngle(point1, point2);
             angle = Math.Abs(360 - angle) - 180;
