@@ -258,9 +258,7 @@ namespace GenericComponents
 
         public static PointF extendDistanceForPoint(PointF p1, PointF p2, float dist)
         {
-            float widthDistanceLine = calcDistance(p1, p2);
-
-            return pointAtDistance(p1, p2, dist + widthDistanceLine);
+            return pointAtDistance(p1, p2, dist + calcDistance(p1, p2));
         }
 
         public static PointF pointAtDistance(PointF p1, PointF p2, float dist)
