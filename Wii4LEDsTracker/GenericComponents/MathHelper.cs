@@ -171,9 +171,9 @@ namespace GenericComponents
 
         public static float calcWiiAngle3(Point3F accelState)
         {
-            float x = accelState.Z;
-            float y = accelState.X;
-            PointF point1 = new PointF(y, x);
+            float z = accelState.Z;
+            float x = accelState.X;
+            PointF point1 = new PointF(x, z);
             PointF point2 = new PointF(0, 0);
             float angle = CalcAngle(point1, point2);
             angle = Math.Abs(360 - angle) - 180;
@@ -258,9 +258,7 @@ namespace GenericComponents
 
         public static PointF extendDistanceForPoint(PointF p1, PointF p2, float dist)
         {
-            float widthDistanceLine = calcDistance(p1, p2);
-
-            return pointAtDistance(p1, p2, dist + widthDistanceLine);
+            return pointAtDistance(p1, p2, dist + calcDistance(p1, p2));
         }
 
         public static PointF pointAtDistance(PointF p1, PointF p2, float dist)

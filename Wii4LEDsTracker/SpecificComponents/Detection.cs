@@ -257,15 +257,13 @@ namespace SpecificComponents
         float? lowest_diff = null;
         for (int i = 0; i < array.Count - 1; i++)
         {
-          var va2 = array[i];
-          var va3 = array[i + 1];
-          var tmpDiff = Math.Abs(va2 - va3);
+          var tmpDiff = Math.Abs(array[i] - array[i + 1]);
           if (lowest_diff is null || tmpDiff < lowest_diff)
           {
             lowest_diff = tmpDiff;
           }
         }
-        var diff = (float)lowest_diff.Value / 2;
+        var diff = lowest_diff.Value / 2;
         if (lowest_diff.HasValue && diff > DetectionDimensions.minAngleTolleranceWhenCalibrating)
         {
           tmpAngleTollerance = diff;
@@ -357,8 +355,7 @@ namespace SpecificComponents
             {
               var wiiMoteState = item.value;
               var lItemIndex = item.index;
-              var founLeds = getAvailablePointCount(wiiMoteState.IRState.IRSensors);
-              var lastLedCount = founLeds;
+              var lastLedCount = getAvailablePointCount(wiiMoteState.IRState.IRSensors);
               if (lastLedCount == actLedCount && lastLedCount > 0)
               {
                 //less leds no matter how bright (can be corner or midrange)
@@ -425,17 +422,15 @@ namespace SpecificComponents
       }
       var rotationAngle = commonKonfigurator.getThreeHundredAndSixtyRotation() ? MathHelper.calcWiiAngle3(ws.AccelState.Values) : MathHelper.calcWiiAngle2(ws.AccelState.Values);
       var messurePoints = create4MessurePoints(); //build 4 points
-      var rotatedAngle = wiiAngleToRotateAngle(rotationAngle, ws);
-      float? angle = rotatedAngle;
-      float adjustGyroValue = commonKonfigurator.getAdjustGyroValue();
-      angle = angle + adjustGyroValue;
-      var foundPatternCounts = 0;
-      var foundPatternCounts2 = 0;
+      float? angle = wiiAngleToRotateAngle(rotationAngle, ws);
+      angle = angle + commonKonfigurator.getAdjustGyroValue();
+      var detectedSensors = 0;
+      var realDetectedSensors = 0;
       if (angle != null && !float.IsInfinity(rotationAngle))
       {
-        searchPattern(ref axis, ref messurePoints, ws.IRState.IRSensors, (float)angle, ref foundPatternCounts, ref foundPatternCounts2, ws);
+        searchPattern(ref axis, ref messurePoints, ws.IRState.IRSensors, (float)angle, ref detectedSensors, ref realDetectedSensors, ws);
       }
-      if (!lastAngleBigStep && percentX != null && percentY != null && foundPatternCounts2 > 1 && commonKonfigurator.getThreeHundredAndSixtyRotation())
+      if (!lastAngleBigStep && percentX != null && percentY != null && realDetectedSensors > 1 && commonKonfigurator.getThreeHundredAndSixtyRotation())
       {
         float? smallestAngleTollerance = null;
         for (var i = 0; i < 4; i++)
@@ -474,7 +469,7 @@ namespace SpecificComponents
             var goodCalibrationStatus = calibrateDetectionAngles(ref tmpMessurePoints, ws.IRState.IRSensors, (float)angle, ws.IRState.RawMidpoint, ref tmpTollerance, ref tmpHorizontalDistance);
             var voffsetDistance = Math.Abs(tmpMessurePoints[3].nomalizedPoint.Y - tmpMessurePoints[1].nomalizedPoint.Y);
             var hoffsetDistance = Math.Abs(tmpMessurePoints[2].nomalizedPoint.X - tmpMessurePoints[0].nomalizedPoint.X);
-            var testam = MathHelper.findOriginOfIntersectingLines(
+            var crossCenter = MathHelper.findOriginOfIntersectingLines(
               tmpMessurePoints[0].nomalizedPoint,
               tmpMessurePoints[2].nomalizedPoint,
               tmpMessurePoints[1].nomalizedPoint,
@@ -485,52 +480,52 @@ namespace SpecificComponents
               IRGraphic.FillEllipse(new SolidBrush(Color.LightSeaGreen), (int)((mp.nomalizedPoint.X / IrGraphicQualityFactor) - 0) - 11, 368 - (int)((mp.nomalizedPoint.Y / IrGraphicQualityFactor) - 0) - 11, 22, 22);
             }
             //lines
-            var top = MathHelper.CalcAngle(tmpMessurePoints[0].nomalizedPoint, testam) + 90;
-            var bottom = MathHelper.CalcAngle(tmpMessurePoints[2].nomalizedPoint, testam) - 90;
-            var right = MathHelper.CalcAngle(tmpMessurePoints[1].nomalizedPoint, testam);
-            var left = MathHelper.CalcAngle(tmpMessurePoints[3].nomalizedPoint, testam) - 180;
+            var top = MathHelper.CalcAngle(tmpMessurePoints[0].nomalizedPoint, crossCenter) + 90;
+            var bottom = MathHelper.CalcAngle(tmpMessurePoints[2].nomalizedPoint, crossCenter) - 90;
+            var right = MathHelper.CalcAngle(tmpMessurePoints[1].nomalizedPoint, crossCenter);
+            var left = MathHelper.CalcAngle(tmpMessurePoints[3].nomalizedPoint, crossCenter) - 180;
             top = MathHelper.normalizeAngle(top);
             right = MathHelper.normalizeAngle(right);
             bottom = MathHelper.normalizeAngle(bottom);
             left = MathHelper.normalizeAngle(left);
             var rLineVEndYOffset = tmpMessurePoints[3].nomalizedPoint.Y - (voffsetDistance / 100 * DetectionDimensions.topBottomRatio);
             var rLineVEndOffset = new PointF(tmpMessurePoints[0].nomalizedPoint.X, rLineVEndYOffset);
-            rLineVEndOffset = MathHelper.RotatePoint(rLineVEndOffset, testam, top);
+            rLineVEndOffset = MathHelper.RotatePoint(rLineVEndOffset, crossCenter, top);
             var lLineVEndOffset = new PointF(tmpMessurePoints[2].nomalizedPoint.X, rLineVEndYOffset);
-            lLineVEndOffset = MathHelper.RotatePoint(lLineVEndOffset, testam, bottom);
+            lLineVEndOffset = MathHelper.RotatePoint(lLineVEndOffset, crossCenter, bottom);
             var rLineHEndXOffset = tmpMessurePoints[0].nomalizedPoint.X + ((hoffsetDistance / 100) * DetectionDimensions.leftRightRatio);
             var rLineHEndOffset = new PointF(rLineHEndXOffset, tmpMessurePoints[3].nomalizedPoint.Y);
-            rLineHEndOffset = MathHelper.RotatePoint(rLineHEndOffset, testam, left);
+            rLineHEndOffset = MathHelper.RotatePoint(rLineHEndOffset, crossCenter, left);
             var lLineHEndOffset = new PointF(rLineHEndXOffset, tmpMessurePoints[1].nomalizedPoint.Y);
-            lLineHEndOffset = MathHelper.RotatePoint(lLineHEndOffset, testam, right);
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(lLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineHEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineHEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(lLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineVEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
-            IRGraphic.DrawString("must be 360 or 0 ="+((int)left).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 30, 368 - testam.Y / IrGraphicQualityFactor-50);
-            IRGraphic.DrawString("must be 360 or 0 ="+((int)right).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 30, 368 - testam.Y / IrGraphicQualityFactor + 30);
-            IRGraphic.DrawString("must be 360 or 0 =" + ((int)top).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor + 20, 368 - testam.Y / IrGraphicQualityFactor);
-            IRGraphic.DrawString("must be 0=" + ((int)bottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 120, 368 - testam.Y / IrGraphicQualityFactor);
-            var percentLeftX = testam.X - tmpMessurePoints[0].nomalizedPoint.X;
-            var percentRightX = tmpMessurePoints[2].nomalizedPoint.X - testam.X;
-            var percentBottomY = tmpMessurePoints[3].nomalizedPoint.Y - testam.Y;
-            var percentTopY = testam.Y - tmpMessurePoints[1].nomalizedPoint.Y;
-            var finalPercentLeft = (100 / voffsetDistance) * percentBottomY;
-            var finalPercentRight = (100 / voffsetDistance) * percentTopY;
+            lLineHEndOffset = MathHelper.RotatePoint(lLineHEndOffset, crossCenter, right);
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(lLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineHEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineHEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineHEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(lLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)lLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawString("must be 360 or 0 ="+((int)left).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 30, 368 - crossCenter.Y / IrGraphicQualityFactor-50);
+            IRGraphic.DrawString("must be 360 or 0 ="+((int)right).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 30, 368 - crossCenter.Y / IrGraphicQualityFactor + 30);
+            IRGraphic.DrawString("must be 360 or 0 =" + ((int)top).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor + 20, 368 - crossCenter.Y / IrGraphicQualityFactor);
+            IRGraphic.DrawString("must be 0=" + ((int)bottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 120, 368 - crossCenter.Y / IrGraphicQualityFactor);
+            var percentLeftX = crossCenter.X - tmpMessurePoints[0].nomalizedPoint.X;
+            var percentRightX = tmpMessurePoints[2].nomalizedPoint.X - crossCenter.X;
+            var percentBottomY = tmpMessurePoints[3].nomalizedPoint.Y - crossCenter.Y;
+            var percentTopY = crossCenter.Y - tmpMessurePoints[1].nomalizedPoint.Y;
+            var finalPercentTop = (100 / voffsetDistance) * percentBottomY;
+            var finalPercentBottom = (100 / voffsetDistance) * percentTopY;
             var percentLeft = (100 / hoffsetDistance) * percentLeftX;
             var percentRight = (100 / hoffsetDistance) * percentRightX;
-            IRGraphic.DrawString("left ratio must be " + DetectionDimensions.leftRightRatio.ToString() + "=" + ((int)percentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 170, 368 - testam.Y / IrGraphicQualityFactor - 15);
-            IRGraphic.DrawString("right ratio must be " + (100 - DetectionDimensions.leftRightRatio).ToString() + "=" + ((int)percentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor + 20, 368 - testam.Y / IrGraphicQualityFactor - 15);
-            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 50, 368 - testam.Y / IrGraphicQualityFactor - 60);
-            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), testam.X / IrGraphicQualityFactor - 50, 368 - testam.Y / IrGraphicQualityFactor + 40);
-            IRGraphic.DrawLine(new Pen(Color.White), (int)(testam.X / IrGraphicQualityFactor), 368 - (int)((int)testam.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
+            IRGraphic.DrawString("left ratio must be " + DetectionDimensions.leftRightRatio.ToString() + "=" + ((int)percentLeft).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 170, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
+            IRGraphic.DrawString("right ratio must be " + (100 - DetectionDimensions.leftRightRatio).ToString() + "=" + ((int)percentRight).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor + 20, 368 - crossCenter.Y / IrGraphicQualityFactor - 15);
+            IRGraphic.DrawString("top ratio must be " + DetectionDimensions.topBottomRatio.ToString() + "=" + ((int)finalPercentTop).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor - 60);
+            IRGraphic.DrawString("bottom ratio must be " + (100 - DetectionDimensions.topBottomRatio - 1).ToString() + "=" + ((int)finalPercentBottom).ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Red), crossCenter.X / IrGraphicQualityFactor - 50, 368 - crossCenter.Y / IrGraphicQualityFactor + 40);
+            IRGraphic.DrawLine(new Pen(Color.White), (int)(crossCenter.X / IrGraphicQualityFactor), 368 - (int)((int)crossCenter.Y / IrGraphicQualityFactor), (int)(rLineVEndOffset.X / IrGraphicQualityFactor), 368 - (int)((int)rLineVEndOffset.Y / IrGraphicQualityFactor));
             var antiTollerance = 2f;
             isSatisfied = (
               (MathHelper.isNearBy(top, 360, antiTollerance) || MathHelper.isNearBy(top, 0, antiTollerance)) &&
               (MathHelper.isNearBy(right, 360, antiTollerance) || MathHelper.isNearBy(right, 0, antiTollerance)) &&
               (MathHelper.isNearBy(bottom, 360, antiTollerance) || MathHelper.isNearBy(bottom, 0, antiTollerance)) &&
               (MathHelper.isNearBy(left, 360, antiTollerance) || MathHelper.isNearBy(left, 0, antiTollerance)) &&
-              (MathHelper.isNearBy(DetectionDimensions.leftRightRatio, percentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.leftRightRatio, percentRight, antiTollerance) && MathHelper.isNearBy(DetectionDimensions.topBottomRatio, finalPercentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.topBottomRatio - 1, finalPercentRight, antiTollerance))
+              (MathHelper.isNearBy(DetectionDimensions.leftRightRatio, percentLeft, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.leftRightRatio, percentRight, antiTollerance) && MathHelper.isNearBy(DetectionDimensions.topBottomRatio, finalPercentTop, antiTollerance) && MathHelper.isNearBy(100 - DetectionDimensions.topBottomRatio - 1, finalPercentBottom, antiTollerance))
             );
             if(isSatisfied)
             {
@@ -631,7 +626,7 @@ namespace SpecificComponents
       {
         if (ws.ButtonState.B || ws.ButtonState.A)
         {
-          if ((int)foundPatternCounts2 == 4)
+          if (realDetectedSensors == 4)
           {
             buttonFornExtCalibStepPressed = true;
             var tmpMessurePoints = create4MessurePoints();
@@ -854,7 +849,7 @@ namespace SpecificComponents
               line1EndPoint.Y = (float)(item1.Y + (Math.Sin((angle + 90) * Math.PI / 180) * 100));
               if (showDebugInfos)
               {
-                IRGraphic.DrawLine(new Pen(Color.Yellow), (float)item1.X / IrGraphicQualityFactor, ((float)item1.Y) / IrGraphicQualityFactor, (float)line1EndPoint.X / IrGraphicQualityFactor, (float)line1EndPoint.Y / IrGraphicQualityFactor);
+                IRGraphic.DrawLine(new Pen(Color.Yellow), item1.X / IrGraphicQualityFactor, item1.Y / IrGraphicQualityFactor, line1EndPoint.X / IrGraphicQualityFactor, line1EndPoint.Y / IrGraphicQualityFactor);
                 var degreeLabelPointX = (float)((line1EndPoint.X + (Math.Cos((angle + 90) * Math.PI / 180) * 25)) / IrGraphicQualityFactor);
                 var degreeLabelPointY = (float)(((line1EndPoint.Y + (Math.Sin((angle + 90) * Math.PI / 180) * 25)) - 40) / IrGraphicQualityFactor);
                 IRGraphic.DrawString(angle.ToString(), new Font(FontFamily.GenericSansSerif, 12, FontStyle.Regular), new SolidBrush(Color.Red), degreeLabelPointX - ((angle.ToString()).Length * 5), 368 - degreeLabelPointY);
@@ -876,11 +871,11 @@ namespace SpecificComponents
                     foundPatternCounts++;
                     if (this.showCamPreview() && !takeCalibrationSnapshot)
                     {
-                      IRGraphic.DrawString(sensorData[index1].Size.ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 24, FontStyle.Regular), new SolidBrush(Color.LightBlue), ((float)item1.X / IrGraphicQualityFactor), 368 - ((float)item1.Y / IrGraphicQualityFactor));
+                      IRGraphic.DrawString(sensorData[index1].Size.ToString(), new System.Drawing.Font(FontFamily.GenericSansSerif, 24, FontStyle.Regular), new SolidBrush(Color.LightBlue), (item1.X / IrGraphicQualityFactor), 368 - (item1.Y / IrGraphicQualityFactor));
                     }
                     if (showDebugInfos)
                     {
-                      IRGraphic.DrawString("X:" + sensorData[index1].RawPosition.X + " - Y:" + sensorData[index1].RawPosition.Y, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.LightBlue), ((float)item1.X / IrGraphicQualityFactor), 368 - ((float)item1.Y / IrGraphicQualityFactor));
+                      IRGraphic.DrawString("X:" + sensorData[index1].RawPosition.X + " - Y:" + sensorData[index1].RawPosition.Y, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.LightBlue), (item1.X / IrGraphicQualityFactor), 368 - (item1.Y / IrGraphicQualityFactor));
                     }
                   }
                 }
@@ -904,8 +899,7 @@ namespace SpecificComponents
               refMP[i2].found = false;
             }
             var distance = MathHelper.calcDistance(refMP[i].nomalizedPoint, refMP[i2].nomalizedPoint);
-            var disCond = distance < 40; // good value. dont set 40 to low! (35,37,39)
-            if (disCond)
+            if (distance < 40) // good value. dont set 40 to low! (35,37,39)
             {
               refMP[i].found = false;
               refMP[i2].found = false;
@@ -971,7 +965,7 @@ namespace SpecificComponents
         {
           PointF forCalc;
           forCalc = new PointF();
-          forCalc = MathHelper.RotatePoint(sensorData[(int)trackedI].RawPosition, (PointF)middlePoint, rotationAngle);
+          forCalc = MathHelper.RotatePoint(sensorData[(int)trackedI].RawPosition, middlePoint, rotationAngle);
           double? lastDistance = null;
           var ix = 0;
           if (messurePointIndex is null)
@@ -1055,15 +1049,15 @@ namespace SpecificComponents
         if (refMP[1].found && refMP[3].found)
         {
           var tmpDifference = Math.Abs(refMP[1].nomalizedPoint.Y - refMP[3].nomalizedPoint.Y);
-          var tmpHoffset = ((tmpDifference * (float)aspectRatioX) / 2);
+          var tmpHoffset = ((tmpDifference * aspectRatioX) / 2);
           //left
-          refMP[0].nomalizedPoint.X = (float)refMP[1].nomalizedPoint.X - tmpHoffset;
-          refMP[0].nomalizedPoint.Y = (float)refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * (float)this.ratioY20Left);
+          refMP[0].nomalizedPoint.X = refMP[1].nomalizedPoint.X - tmpHoffset;
+          refMP[0].nomalizedPoint.Y = refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * this.ratioY20Left);
           refMP[0].found = (takeCalibrationSnapshot ? false : true);
           detectedSensors++;
           //right
-          refMP[2].nomalizedPoint.X = (float)refMP[1].nomalizedPoint.X + tmpHoffset;
-          refMP[2].nomalizedPoint.Y = (float)refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * (float)this.ratioY20Left);
+          refMP[2].nomalizedPoint.X = refMP[1].nomalizedPoint.X + tmpHoffset;
+          refMP[2].nomalizedPoint.Y = refMP[1].nomalizedPoint.Y + ((tmpDifference / DetectionDimensions.full) * this.ratioY20Left);
           refMP[2].found = (takeCalibrationSnapshot ? false : true);
           detectedSensors++;
         }
@@ -1269,13 +1263,13 @@ namespace SpecificComponents
       }
       else if (messurePoints[2].found && messurePoints[3].found)
       {
-        y1 = (float)(messurePoints[2].nomalizedPoint.Y + (((float)messurePoints[2].nomalizedPoint.Y - (float)messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Right)) * (float)this.ratioY20Right);
+        y1 = (float)(messurePoints[2].nomalizedPoint.Y + ((messurePoints[2].nomalizedPoint.Y - messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Right)) * this.ratioY20Right);
         messurePoints[1].foundNormalizedInterpolationY = true;
         messurePoints[1].nomalizedPoint.Y = (float)y1;
       }
       else if (messurePoints[3].found && messurePoints[0].found)
       {
-        y1 = (float)(messurePoints[0].nomalizedPoint.Y + (((float)messurePoints[0].nomalizedPoint.Y - (float)messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Left)) * (float)this.ratioY20Left);
+        y1 = (float)(messurePoints[0].nomalizedPoint.Y + ((messurePoints[0].nomalizedPoint.Y - messurePoints[3].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY20Left)) * this.ratioY20Left);
         messurePoints[1].foundNormalizedInterpolationY = true;
         messurePoints[1].nomalizedPoint.Y = (float)y1;
       }
@@ -1290,13 +1284,13 @@ namespace SpecificComponents
       {
         if (messurePoints[2].found)
         {
-          y2 = (float)(messurePoints[2].nomalizedPoint.Y + (((float)messurePoints[2].nomalizedPoint.Y - (float)messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Right)) * (float)this.ratioY80Right);
+          y2 = (float)(messurePoints[2].nomalizedPoint.Y + ((messurePoints[2].nomalizedPoint.Y - messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Right)) * this.ratioY80Right);
           messurePoints[3].foundNormalizedInterpolationY = true;
           messurePoints[3].nomalizedPoint.Y = (int)y2;
         }
         else if (messurePoints[0].found)
         {
-          y2 = (float)(messurePoints[0].nomalizedPoint.Y + (((float)messurePoints[0].nomalizedPoint.Y - (float)messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Left)) * (float)this.ratioY80Left);
+          y2 = (float)(messurePoints[0].nomalizedPoint.Y + ((messurePoints[0].nomalizedPoint.Y - messurePoints[1].nomalizedPoint.Y) / (float)(DetectionDimensions.full - this.ratioY80Left)) * this.ratioY80Left);
           messurePoints[3].foundNormalizedInterpolationY = true;
           messurePoints[3].nomalizedPoint.Y = (int)y2;
         }
@@ -1308,8 +1302,8 @@ namespace SpecificComponents
         if (!takeCalibrationSnapshot)
         {
           //add sight
-          y1 = y1 + (float)((fullheight2 / 100) * ((float)this.ratioBottomOffset));
-          y2 = y2 - (float)((fullheight2 / 100) * ((float)this.ratioTopOffset));
+          y1 = y1 + (float)((fullheight2 / 100) * this.ratioBottomOffset);
+          y2 = y2 - (float)((fullheight2 / 100) * this.ratioTopOffset);
         }
         fullheight = y2 - y1;
         var yFromMiddleToLeft = middlePoint.Y - (float)y1;
@@ -1345,13 +1339,13 @@ namespace SpecificComponents
       {
         if (messurePoints[1].found)
         {
-          x1 = (float)(messurePoints[1].nomalizedPoint.X - (((float)messurePoints[2].nomalizedPoint.X - (float)messurePoints[1].nomalizedPoint.X) / (float)this.ratioRightDown) * (float)(DetectionDimensions.full - this.ratioRightDown));
+          x1 = (float)(messurePoints[1].nomalizedPoint.X - ((messurePoints[2].nomalizedPoint.X - messurePoints[1].nomalizedPoint.X) / this.ratioRightDown) * (float)(DetectionDimensions.full - this.ratioRightDown));
           messurePoints[0].foundNormalizedInterpolationX = true;
           messurePoints[0].nomalizedPoint.X = (float)x1;
         }
         else if (messurePoints[3].found)
         {
-          x1 = (float)(messurePoints[3].nomalizedPoint.X - (((float)messurePoints[2].nomalizedPoint.X - (float)messurePoints[3].nomalizedPoint.X) / (float)this.ratioRightTop) * (float)(DetectionDimensions.full - this.ratioRightTop));
+          x1 = (float)(messurePoints[3].nomalizedPoint.X - ((messurePoints[2].nomalizedPoint.X - messurePoints[3].nomalizedPoint.X) / this.ratioRightTop) * (float)(DetectionDimensions.full - this.ratioRightTop));
           messurePoints[0].foundNormalizedInterpolationX = true;
           messurePoints[0].nomalizedPoint.X = (float)x1;
         }
@@ -1367,13 +1361,13 @@ namespace SpecificComponents
       {
         if (messurePoints[1].found)
         {
-          x2 = (float)(messurePoints[1].nomalizedPoint.X + (((float)messurePoints[1].nomalizedPoint.X - (float)messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftDown)) * (float)this.ratioLeftDown);
+          x2 = (float)(messurePoints[1].nomalizedPoint.X + ((messurePoints[1].nomalizedPoint.X - messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftDown)) * this.ratioLeftDown);
           messurePoints[2].foundNormalizedInterpolationX = true;
           messurePoints[2].nomalizedPoint.X = (float)x2;
         }
         else if (messurePoints[3].found)
         {
-          x2 = (float)(messurePoints[3].nomalizedPoint.X + (((float)messurePoints[3].nomalizedPoint.X - (float)messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftTop)) * (float)this.ratioLeftTop);
+          x2 = (float)(messurePoints[3].nomalizedPoint.X + ((messurePoints[3].nomalizedPoint.X - messurePoints[0].nomalizedPoint.X) / (float)(DetectionDimensions.full - this.ratioLeftTop)) * this.ratioLeftTop);
           messurePoints[2].foundNormalizedInterpolationX = true;
           messurePoints[2].nomalizedPoint.X = (float)x2;
         }
@@ -1384,8 +1378,8 @@ namespace SpecificComponents
         if (!takeCalibrationSnapshot)
         {
           //add sight
-          x1 = x1 + (float)((fullwidth / 100) * ((float)this.ratioLeftOffset));
-          x2 = x2 - (float)((fullwidth / 100) * ((float)this.ratioRightOffset));
+          x1 = x1 + (float)((fullwidth / 100) * this.ratioLeftOffset);
+          x2 = x2 - (float)((fullwidth / 100) * this.ratioRightOffset);
         }
         fullwidth = x2 - x1;
         var xFromMiddleToLeft = middlePoint.X - (float)x1;
@@ -1480,7 +1474,7 @@ namespace SpecificComponents
       if (this.percentX != null && this.percentY != null)
       {
         var valX = ((float)this.percentX - this.LastPercentX);
-        rotationSpeed = (float)Math.Sqrt((double)(valX * valX));
+        rotationSpeed = (float)Math.Sqrt(valX * valX);
         this.LastPercentX = (float)this.percentX;
         this.LastPercentY = (float)this.percentY;
       }
@@ -1530,12 +1524,12 @@ namespace SpecificComponents
       var confAngleCalib360 = this.angleTollerance / 100 * 100;
       var confAngleCalib360_2 = this.angleTollerance * 1.2f;
       var bigStepWaitTime = commonKonfigurator.getThreeHundredAndSixtyRotation() ? DetectionDimensions.bigStepWaitTime360 : DetectionDimensions.bigStepWaitTime180;
-      var their = Stopwatch.GetTimestamp();
+      var now = Stopwatch.GetTimestamp();
       if ((lastAngle >= rotationAngle + confAngleCalib360) && rotationAngle <= lastTmpAngle + confAngleCalib360_2 && rotationAngle >= lastTmpAngle - confAngleCalib360_2)
       {
         angleCorrectionTimestampToLeft = null;
         //give it a tiny extra time for controll detection
-        long minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = now - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToRight)
         {
           maxAngleChangeCalib360 = 10000;
@@ -1546,7 +1540,7 @@ namespace SpecificComponents
       {
         angleCorrectionTimestampToRight = null;
         //give it a tiny extra time for controll detection
-        long minTimeToConnect = their - bigStepWaitTime;
+        long minTimeToConnect = now - bigStepWaitTime;
         if (minTimeToConnect > angleCorrectionTimestampToLeft)
         {
           maxAngleChangeCalib360 = 10000;
@@ -1560,28 +1554,28 @@ namespace SpecificComponents
         angleCorrectionTimestampToLeft = null;
       }
       this.lastTmpAngle = rotationAngle;
-      var angleDiff4 = 0.012f;
-      if (Math.Abs((float)this.lastAngle - rotationAngle) > angleDiff4)
+      var angleStep = 0.012f;
+      if (Math.Abs((float)this.lastAngle - rotationAngle) > angleStep)
       {
         for (int i = 0; i < maxAngleChangeCalib360; i++)
         {
           if (this.lastAngle > rotationAngle)
           {
-            this.lastAngle = this.lastAngle - (float)angleDiff4;
+            this.lastAngle = this.lastAngle - angleStep;
           }
           else
           {
-            this.lastAngle = this.lastAngle + (float)angleDiff4;
+            this.lastAngle = this.lastAngle + angleStep;
           }
         }
       }
       if (angleCorrectionTimestampToRight is null)
       {
-        angleCorrectionTimestampToRight = their;
+        angleCorrectionTimestampToRight = now;
       }
       if (angleCorrectionTimestampToLeft is null)
       {
-        angleCorrectionTimestampToLeft = their;
+        angleCorrectionTimestampToLeft = now;
       }
       if (foundSensors == 0)
       {
